@@ -1,0 +1,30 @@
+using System.Xml.Serialization;
+
+namespace LORDELIO
+{
+    public class JoinRequest
+    {
+        public string sender = "";
+        public string gamePass = "";
+        public string action = "";
+
+        public JoinRequest() { }
+        public JoinRequest(string _sender, string _gamePass, string _action)
+        {
+            sender = _sender;
+            gamePass = _gamePass;
+            action = _action;
+        }
+
+        #region To***
+        public string ToPhpString()
+        {
+            return "&sender=" + sender + "&gamePass=" + gamePass + "&action=" + action;
+        }
+        public override string ToString()
+        {
+            return XmlFunctions.XmlSerialize(this,null,true);
+        }
+        #endregion
+    }
+}

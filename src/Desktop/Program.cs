@@ -1,0 +1,20 @@
+#region Using Statements
+using Microsoft.Xna.Framework;
+#endregion
+
+namespace AvatarRace
+{
+	static class Program
+	{
+		/// <summary>
+		/// The main entry point for the application.
+		/// </summary>
+		static void Main(string[] args)
+		{
+			using(Game1 game = new Game1())
+			{
+				game.Run();
+			}
+		}
+	}
+}
