@@ -265,12 +265,14 @@ namespace LORDELIO
         
         public static float DefaultRadius = 5f;        
         public static float DefaultChangeRatio = 1f;
+        static string fileName = "Content\\gcTracks.gct";
 
         public static void Initialize(string filename, bool reload)
         {
+            fileName = filename;
             if (customList == null || reload)
             {
-                System.IO.StreamReader sr = new StreamReader(filename);
+                System.IO.StreamReader sr = new StreamReader(TitleContainer.OpenStream(filename));
                 customList = (List<CustomTrack>)XmlFunctions.XmlDeserialize(typeof(List<CustomTrack>), sr);
             }
         }
@@ -305,6 +307,8 @@ namespace LORDELIO
 
         public static void SaveTrackList()
         {
+            // back to the file Initialize reads (TitleContainer only reads: write it under the program's folder)
+            XmlFunctions.XmlSerialize(customList, Path.Combine(AppContext.BaseDirectory, fileName.Replace('\\', Path.DirectorySeparatorChar)), false);
         }
 
         public static int AddNewTrack()

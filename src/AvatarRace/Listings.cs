@@ -32,7 +32,7 @@ namespace LORDELIO
         public Ranking ranking = Ranking.Amateur;
         public PlayerStatus status = PlayerStatus.Idle;
         public string Name = "";
-        public GCColor color = new GCColor(Microsoft.Xna.Framework.Graphics.Color.Red);
+        public GCColor color = new GCColor(Microsoft.Xna.Framework.Color.Red);
 
         public int Score = 0;
         public double RaceTime = 0.0;

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using FlatRedBall;
 using FlatRedBall.Graphics;
-using Race;
 
 namespace LORDELIO
 {
@@ -119,21 +118,21 @@ namespace LORDELIO
             // make sure it's in bounds!
             int sectorInstance = 0;
             Vector3 newPos = pos;
-            Track.InBoundsAnywhere(pos, Vector3.Zero, ref sectorInstance);
+            Race.Track.InBoundsAnywhere(pos, Vector3.Zero, ref sectorInstance);
             Vector3 tPos = newPos;
             tPos.Y = 0;
             float check = 0.05f;
-            if (Track.number == 0)
+            if (Race.Track.number == 0)
                 check = 0.5f;
-            int isOK = Track.IsInBounds(tPos, Vector3.Zero, ref sectorInstance, check);
+            int isOK = Race.Track.IsInBounds(tPos, Vector3.Zero, ref sectorInstance, check);
             while (CollidesWithAnyPowerUp(newPos, GetScale(type)) || (isOK != 1))
             {
-                newPos = Track.GetPointOnTrack(GetScale(type));
+                newPos = Race.Track.GetPointOnTrack(GetScale(type));
                 sectorInstance = 0;
-                Track.InBoundsAnywhere(newPos, Vector3.Zero, ref sectorInstance);
+                Race.Track.InBoundsAnywhere(newPos, Vector3.Zero, ref sectorInstance);
                  tPos = newPos;
                 tPos.Y = 0;
-                isOK = Track.IsInBounds(tPos, Vector3.Zero, ref sectorInstance, check);
+                isOK = Race.Track.IsInBounds(tPos, Vector3.Zero, ref sectorInstance, check);
             }
 
             for (int i = 0; i < powerUp.Count; i++)
@@ -149,8 +148,8 @@ namespace LORDELIO
                         powerUp[i].Enabled = true;
                         powerUp[i].UpdateTexture(type, true);
                         powerUp[i].Center = newPos;
-                        powerUp[i].trackSector = Track.GetSectorEntityIsIn(sectorInstance);
-                        Track.AddPowerUpToSector(powerUp[i]);
+                        powerUp[i].trackSector = Race.Track.GetSectorEntityIsIn(sectorInstance);
+                        Race.Track.AddPowerUpToSector(powerUp[i]);
                         break;
                     }
                 }

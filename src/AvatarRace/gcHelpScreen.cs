@@ -17,7 +17,6 @@ using FlatRedBall.Gui;
 using FlatRedBall.Net;
 using FlatRedBall.Screens;
 using LORDELIO;
-using Race;
 #endregion
 
 namespace Screens

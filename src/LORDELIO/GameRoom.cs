@@ -40,7 +40,7 @@ namespace LORDELIO
 
         public override string ToString()
         {
-            string theString = XmlFunctions.XmlSerialize(this);
+            string theString = XmlFunctions.XmlSerialize(this, null, false);
             return theString;
         }
         
@@ -117,7 +117,7 @@ namespace LORDELIO
 
         public override string ToString()
         {
-            string theString = XmlFunctions.XmlSerialize(this);
+            string theString = XmlFunctions.XmlSerialize(this, null, false);
             return theString;
         }
 

@@ -85,7 +85,7 @@ namespace Screens
 
             this.mTexts.FindByName("Player1").DisplayText = LORDELIO.GameData.Player[0].Name;
             
-            if (LORDELIO.GameData.gameType == LORDELIO.GameType.Host_Network || LORDELIO.GameData.gameType == LORDELIO.GameType.Offline)
+            if (LORDELIO.GameData.gameType == LORDELIO.GameType.Host_Network || LORDELIO.GameData.gameType == LORDELIO.GameType.Local)
             {
                 temp_start = LORDELIO.GameData.Player[0].avatar.boosterCollected + LORDELIO.GameData.Player[0].avatar.primaryCollected + LORDELIO.GameData.Player[0].avatar.secondaryCollected;
                 this.mTexts.FindByName("Score1").DisplayText = LORDELIO.GameData.Player[0].Score.ToString();
@@ -136,7 +136,7 @@ namespace Screens
                 temp.Red = LORDELIO.GameData.Player[aa].color.R;
                 temp.Green = LORDELIO.GameData.Player[aa].color.G;
                 temp.Blue = LORDELIO.GameData.Player[aa].color.B;
-                if (LORDELIO.GameData.gameType == LORDELIO.GameType.Host_Network || LORDELIO.GameData.gameType == LORDELIO.GameType.Offline)
+                if (LORDELIO.GameData.gameType == LORDELIO.GameType.Host_Network || LORDELIO.GameData.gameType == LORDELIO.GameType.Local)
                     temp.DisplayText = LORDELIO.GameData.Player[aa].Score.ToString();
                 else
                     temp.DisplayText = "-----";
@@ -150,7 +150,7 @@ namespace Screens
                 temp.Red = LORDELIO.GameData.Player[aa].color.R;
                 temp.Green = LORDELIO.GameData.Player[aa].color.G;
                 temp.Blue = LORDELIO.GameData.Player[aa].color.B;
-                if (LORDELIO.GameData.gameType == LORDELIO.GameType.Host_Network || LORDELIO.GameData.gameType == LORDELIO.GameType.Offline)
+                if (LORDELIO.GameData.gameType == LORDELIO.GameType.Host_Network || LORDELIO.GameData.gameType == LORDELIO.GameType.Local)
                 {
                     temp_start = LORDELIO.GameData.Player[aa].avatar.boosterCollected + LORDELIO.GameData.Player[aa].avatar.primaryCollected + LORDELIO.GameData.Player[aa].avatar.secondaryCollected;
                     temp.DisplayText = temp_start.ToString();
@@ -171,7 +171,7 @@ namespace Screens
                 temp.Red = LORDELIO.GameData.Player[aa].color.R;
                 temp.Green = LORDELIO.GameData.Player[aa].color.G;
                 temp.Blue = LORDELIO.GameData.Player[aa].color.B;
-                if (LORDELIO.GameData.gameType == LORDELIO.GameType.Host_Network || LORDELIO.GameData.gameType == LORDELIO.GameType.Offline)
+                if (LORDELIO.GameData.gameType == LORDELIO.GameType.Host_Network || LORDELIO.GameData.gameType == LORDELIO.GameType.Local)
                     temp.DisplayText = LORDELIO.GameData.Player[aa].avatar.score.ToString();
                 else
                     temp.DisplayText = "---";
@@ -217,7 +217,7 @@ namespace Screens
                 else if (LORDELIO.GameData.status == LORDELIO.GameStatus.EndOfGame)
                 {
                     LORDELIO.GameData.status = LORDELIO.GameStatus.Loading;
-                    NextScreen = "Screens.gcSplashScreen";
+                    NextScreen = "Screens.gcMenuScreen";
                 }
 
                 LORDELIO.GameData.SortPlayers = LORDELIO.PlayerSort.None;
@@ -232,7 +232,7 @@ namespace Screens
 
         private void BackOneScreen()
         {
-            if (LORDELIO.GameData.gameType != LORDELIO.GameType.Offline)
+            if (LORDELIO.GameData.gameType != LORDELIO.GameType.Local)
                 LORDELIO.NetworkFunctions.ResetNetworkInfo(true);
 
             LORDELIO.GameData.ResetInfo();

@@ -606,7 +606,7 @@ namespace Screens
             avatarCamera.FixAspectRatioYConstant();
             avatarCamera.UpdateViewProjectionMatrix();
             avatarCamera.DrawsWorld = false;
-            avatarCamera.BackgroundColor = Microsoft.Xna.Framework.Graphics.Color.TransparentBlack;
+            avatarCamera.BackgroundColor = Microsoft.Xna.Framework.Color.Transparent;
             LORDELIO.GameData.defaultAvatarProjection = avatarCamera.Projection;
             LORDELIO.GameData.defaultAvatarView = Matrix.CreateLookAt(Vector3.Zero, Vector3.Forward, Vector3.Up);
             FlatRedBall.SpriteManager.Cameras.Add(avatarCamera);
@@ -748,7 +748,7 @@ namespace Screens
                                 }
                                 catch
                                 {
-                                    abilities[i, 1, 0].DisplayText = abilities[i, 0, 1] + "--:--.--";
+                                    abilities[i, 1, 0].DisplayText = abilities[i, 1, 1] + "--:--.--";
                                 }
                                 abilities[i, 2, 0].DisplayText = abilities[i, 2, 1].DisplayText + System.Math.Round(((LORDELIO.Competition.RaceInfo[LORDELIO.Competition.curRace].distance / LORDELIO.GameData.Player[i].RaceTime) * 3600) / 880, 2).ToString();
                                 abilities[i, 3, 0].DisplayText = abilities[i, 3, 1].DisplayText + LORDELIO.GameData.Player[i].avatar.hits + "/" + LORDELIO.GameData.Player[i].avatar.shots;
@@ -808,7 +808,7 @@ namespace Screens
                             {
                                 abilities[i, 5, 0].DisplayText = abilities[i, 5, 1] + "n/a";
                             }
-                            if (LORDELIO.GameData.Player[i].avatar.jumpsAttempted > 0)
+                            if (LORDELIO.GameData.Player[i].avatar.TotalJumpsAttempted > 0)
                             {
                                 abilities[i, 6, 0].DisplayText = abilities[i, 6, 1] + System.Math.Round(((double)LORDELIO.GameData.Player[i].avatar.TotalJumpsCompleted / (LORDELIO.GameData.Player[i].avatar.TotalJumpsAttempted * 4)) * 100, 2).ToString();
                             }
@@ -859,7 +859,7 @@ namespace Screens
                             {
                                 abilities[i, 5, 0].DisplayText = abilities[i, 5, 1] + "n/a";
                             }
-                            if (LORDELIO.GameData.Player[i].avatar.jumpsAttempted > 0)
+                            if (LORDELIO.GameData.Player[i].avatar.TotalJumpsAttempted > 0)
                             {
                                 abilities[i, 6, 0].DisplayText = abilities[i, 6, 1] + System.Math.Round(((double)LORDELIO.GameData.Player[i].avatar.TotalJumpsCompleted / (LORDELIO.GameData.Player[i].avatar.TotalJumpsAttempted * 4)) * 100, 2).ToString();
                             }
@@ -1359,6 +1359,8 @@ namespace Screens
                         LORDELIO.GameSounds.Sounds[2].Play();
                     }
                     BackOneScreen();
+                    base.Activity(firstTimeCalled);
+                    return;
                 }
                 
                 if (timeToFlash <= 0)

@@ -361,7 +361,7 @@ namespace Screens
                             try
                             {
                                 if (GameData.SoundVolume > 0)
-                                    GameSounds.Sounds[(int)MySounds.MenuSelect].Play();
+                                    GameSounds.Sounds[0].Play();
                             }
                             catch { }
 
@@ -377,7 +377,7 @@ namespace Screens
                             try
                             {
                                 if (GameData.SoundVolume > 0)
-                                    GameSounds.Sounds[(int)MySounds.MenuSelect].Play();
+                                    GameSounds.Sounds[0].Play();
                             }
                             catch { }
 
@@ -392,7 +392,7 @@ namespace Screens
                             try
                             {
                                 if (GameData.SoundVolume > 0)
-                                    GameSounds.Sounds[(int)MySounds.MenuSelect].Play();
+                                    GameSounds.Sounds[0].Play();
                             }
                             catch { }
 
@@ -403,7 +403,7 @@ namespace Screens
                             try
                             {
                                 if(GameData.SoundVolume > 0)
-                                    GameSounds.Sounds[(int)MySounds.MenuSelect].Play();
+                                    GameSounds.Sounds[0].Play();
                             }
                             catch { }
 
@@ -414,7 +414,7 @@ namespace Screens
                             try
                             {
                                 if (GameData.SoundVolume > 0)
-                                    GameSounds.Sounds[(int)MySounds.MenuSelect].Play();
+                                    GameSounds.Sounds[0].Play();
                             }
                             catch { }
 
@@ -438,7 +438,7 @@ namespace Screens
                                 try
                                 {
                                     if (GameData.SoundVolume > 0)
-                                        GameSounds.Sounds[(int)MySounds.MenuSelect].Play();
+                                        GameSounds.Sounds[0].Play();
                                 }
                                 catch { }
                             }
@@ -492,7 +492,7 @@ namespace Screens
                             try
                             {
                                 if (GameData.SoundVolume > 0)
-                                    GameSounds.Sounds[(int)MySounds.MainScreen].Play();
+                                    GameSounds.Sounds[2].Play();
                             }
                             catch { }
 
@@ -525,7 +525,7 @@ namespace Screens
                                 try
                                 {
                                     if (GameData.SoundVolume > 0)
-                                        GameSounds.Sounds[(int)MySounds.MenuUpDown].Play();
+                                        GameSounds.Sounds[3].Play();
                                 }
                                 catch { }
                             }
@@ -598,7 +598,7 @@ namespace Screens
                                 try
                                 {
                                     if (GameData.SoundVolume > 0)
-                                        GameSounds.Sounds[(int)MySounds.MenuUpDown].Play();
+                                        GameSounds.Sounds[3].Play();
                                 }
                                 catch { }
                             }
@@ -859,7 +859,7 @@ namespace Screens
                     try
                     {
                         if (GameData.SoundVolume > 0)
-                            GameSounds.Sounds[(int)MySounds.MenuInMain].Play();
+                            GameSounds.Sounds[4].Play();
                     }
                     catch { }
                 }
@@ -985,7 +985,7 @@ namespace Screens
                     try
                     {
                         if (GameData.SoundVolume > 0)
-                            GameSounds.Sounds[(int)MySounds.MainScreen].Play();
+                            GameSounds.Sounds[2].Play();
                     }
                     catch { }
 
@@ -1001,7 +1001,7 @@ namespace Screens
                     try
                     {
                         if (GameData.SoundVolume > 0)
-                            GameSounds.Sounds[(int)MySounds.MenuUpDown].Play();
+                            GameSounds.Sounds[3].Play();
                     }
                     catch { }
                 }
@@ -1011,7 +1011,7 @@ namespace Screens
                     try
                     {
                         if (GameData.SoundVolume > 0)
-                            GameSounds.Sounds[(int)MySounds.MenuUpDown].Play();
+                            GameSounds.Sounds[3].Play();
                     }
                     catch { }
                 }

@@ -162,7 +162,7 @@ namespace Screens
 
             LORDELIO.Race.Track.GenerateSideLines(SpriteManager.Camera, ref sprPos, ref mSprites, false, true, LORDELIO.Race.trackNumber == 0 ? false : true);
 
-            SpriteManager.Camera.BackgroundColor = Color.TransparentBlack;
+            SpriteManager.Camera.BackgroundColor = Color.Transparent;
 
             if (LORDELIO.Competition.RaceInfo[LORDELIO.Competition.curRace].venue == LORDELIO.Venue.Fiji)
             {
@@ -660,7 +660,7 @@ namespace Screens
                                     {
                                         try
                                         {
-                                            LORDELIO.GameSounds.Sounds[(int)LORDELIO.AvatarSounds.GameStart].Play();
+                                            LORDELIO.GameSounds.Sounds[5].Play();
                                         }
                                         catch { }
                                     }
@@ -1888,7 +1888,7 @@ namespace Screens
 
             if (LORDELIO.GameData.SoundVolume > 0 && LORDELIO.Race.Track.number != 0 && LORDELIO.GameData.Player[p].playerType != LORDELIO.PlayerType.AI && !LORDELIO.GameData.Player[p].avatar.finished && !LORDELIO.Race.raceFinished)
             {
-                if (LORDELIO.GameData.Player[p].avatar.curLap + 1 < LORDELIO.Race.laps)
+                if (LORDELIO.GameData.Player[p].avatar.curLap < LORDELIO.Race.laps)
                 {
                     if (LORDELIO.GameData.Player[p].avatar.lapDistanceToGo < LORDELIO.Race.Track.LapDist * .15f)
                     {
@@ -2246,6 +2246,7 @@ namespace Screens
             {
                 length = FlatRedBall.TimeManager.CurrentTime - LORDELIO.Race.raceStart;
             }
+            if (!LORDELIO.Race.startedRace) length = 0;
 
             double sprintDuration = 1;
 
@@ -2384,7 +2385,7 @@ namespace Screens
                 LORDELIO.GameData.Player[p].avatar.finished = true;
                 LORDELIO.GameData.Player[p].avatar.finishedTime = totalCurBestFinishTime + thisLapFinishTimeCurrent;
 
-                if (thisLapFinishTimeCurrent < finishTimeOfBestLap)
+                if (thisLapFinishTimeCurrent < finishTimeOfBestLap && LORDELIO.GameData.Player[p].avatar.curLap > 2)
                 {
                     LORDELIO.GameData.Player[p].avatar.text.DisplayText = LORDELIO.Strings.bestLap;
                     if (LORDELIO.GameData.SoundVolume > 0 && LORDELIO.Race.Track.number != 0 && LORDELIO.GameData.Player[p].playerType != LORDELIO.PlayerType.AI)

@@ -140,11 +140,11 @@ namespace Screens
             {
                 Texture2D groundTex = FlatRedBallServices.Load<Texture2D>("Content\\sand2");
                 Sprite groundSprite = SpriteManager.AddZBufferedSprite(groundTex);
-                groundSprite.X = Race.Track.boundsCenter.X;
-                groundSprite.Z = Race.Track.boundsCenter.Z;
+                groundSprite.X = Track.boundsCenter.X;
+                groundSprite.Z = Track.boundsCenter.Z;
                 groundSprite.Y = -0.02f;
-                groundSprite.ScaleX = Race.Track.boundsRadius * 1.33f;
-                groundSprite.ScaleY = Race.Track.boundsRadius * 1.33f;
+                groundSprite.ScaleX = Track.boundsRadius * 1.33f;
+                groundSprite.ScaleY = Track.boundsRadius * 1.33f;
                 groundSprite.RotationX = (float)Math.PI * 0.5f;
             }
             lapDistance = Track.GetTotalDistance();
@@ -848,6 +848,7 @@ namespace Screens
             if (pointSelected > 0)
             {
                 TrackSet.customList[Track.number].ExtendedPoints.RemoveAt(pointSelected);
+                if (pointSelected >= TrackSet.customList[Track.number].ExtendedPoints.Count) pointSelected--;
                 LoadAnotherTrack(0);
             }
         }
@@ -876,7 +877,7 @@ namespace Screens
                     }
                 }
                 Track.UpdatePoint(editSelected, pointSelected, addTo, newRad);
-                trackPoint[pointSelected].SetFromAbsoluteEndpoints(Track.GetInnerPoint(pointSelected), Track.GetOuterPoint(pointSelected));
+                trackPoint[pointSelected].SetFromAbsoluteEndpoints(Track.GetOuterPoint(pointSelected), Track.GetInnerPoint(pointSelected));
                 if (pointSelected == 0)
                 {
                     trackLine[trackLine.Count - 1].SetFromAbsoluteEndpoints(Track.GetPosition(trackLine.Count - 1), Track.GetPosition(pointSelected));

@@ -1,0 +1,66 @@
+using System;
+using AvatarRace;
+using FlatRedBall.Input;
+using Microsoft.Xna.Framework.Input;
+using Screens;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AvatarsSkate.Tests
+{
+    // One Game1 for all tests, started as Program starts it and stepped a frame at a time;
+    // the keyboard is fed through the FlatRedBall stand-in.
+    public sealed class GameHarness : IDisposable
+    {
+        public Game1 Game { get; private set; }
+
+        public GameHarness()
+        {
+            Game = new Game1();
+            Game.RunOneFrame();
+        }
+
+        public Screen Current
+        {
+            get { return ScreenManager.CurrentScreen; }
+        }
+
+        public void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                Game.RunOneFrame();
+            }
+        }
+
+        // Holds the keys down for one frame, then lets them go for a few (the menus ignore repeats within 0.1 s).
+        public void Press(params Keys[] keys)
+        {
+            InputManager.Keyboard.SimulatedState = new KeyboardState(keys);
+            Frames(1);
+            InputManager.Keyboard.SimulatedState = new KeyboardState();
+            Frames(8);
+        }
+
+        // Runs frames until the condition holds; fails after the given number of frames.
+        public void Until(Func<bool> condition, int maxFrames = 600)
+        {
+            for (int i = 0; i < maxFrames && !condition(); i++)
+            {
+                Frames(1);
+            }
+            Assert.True(condition(), "condition not reached");
+        }
+
+        public void Dispose()
+        {
+            Game.Dispose();
+        }
+    }
+
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameHarness>
+    {
+    }
+}
