@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace LORDELIO
 {
@@ -22,19 +23,16 @@ namespace LORDELIO
         // (Re)builds the menus, their texts from GameData's current values.
         public void Initialize()
         {
-            string sound = GameData.SoundVolume > 0 ? "Sound FX: ON" : "Sound FX: OFF";
-            string venue = "Venue: " + GameData.GetVenue;
-            string difficulty = "Difficulty: " + GameData.GetDifficulty;
+            string[] settings = { "Number of Races: " + GameData.numRounds, "Races",
+                "Number of Players: " + GameData.numPlayers, "Players", "Venue: " + GameData.GetVenue, "Venues",
+                "Difficulty: " + GameData.GetDifficulty, "Difficulty", "Minimum Laps: " + GameData.MinLaps, "MinLaps",
+                "Maximum Laps: " + GameData.MaxLaps, "MaxLaps", "Back to Main", "Back" };
             Menu.Clear();
             // Main's Sound text is refreshed by the screen on every load
             Menu.Add(new Menus("Main", "Play Now", "PlayNow", "Practice", "Practice", "Track Editor", "Editor",
                 "Settings", "Settings", "How to Play", "How", "Credits", "Credits", "Sound FX: ON", "Sound", "Exit", "Exit"));
-            Menu.Add(new Menus("Settings", sound, "Sound", venue, "Venues", difficulty, "Difficulty", "Back to Main", "Back"));
-            Menu.Add(new Menus("Competition", "Player Setup", "PlayerSetup",
-                "Number of Races: " + GameData.numRounds, "Races", "Number of Players: " + GameData.numPlayers, "Players",
-                venue, "Venues", difficulty, "Difficulty",
-                "Minimum Laps: " + GameData.MinLaps, "MinLaps", "Maximum Laps: " + GameData.MaxLaps, "MaxLaps",
-                "Back to Main", "Back"));
+            Menu.Add(new Menus("Settings", settings));
+            Menu.Add(new Menus("Competition", new[] { "Player Setup", "PlayerSetup" }.Concat(settings).ToArray()));
         }
     }
 

@@ -5,6 +5,8 @@ using FlatRedBall.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
+#pragma warning disable CS8981 // the callers name the class 'track'
+
 namespace LORDELIO
 {
     // The track of a race (or of the editor), built from TrackSet.customList[number]: point i of the getters is its

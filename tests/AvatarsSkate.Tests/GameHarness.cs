@@ -1,6 +1,10 @@
 using System;
+using System.Reflection;
 using AvatarRace;
+using FlatRedBall.Graphics;
 using FlatRedBall.Input;
+using FlatRedBall.Math;
+using LORDELIO;
 using Microsoft.Xna.Framework.Input;
 using Screens;
 using Xunit;
@@ -24,6 +28,23 @@ namespace AvatarsSkate.Tests
         public Screen Current
         {
             get { return ScreenManager.CurrentScreen; }
+        }
+
+        // The texts the current screen holds (its protected mTexts).
+        public PositionedObjectList<Text> Texts
+        {
+            get { return (PositionedObjectList<Text>)typeof(Screen).GetField("mTexts", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Current); }
+        }
+
+        // Leaves whatever screen is running and starts again on the main menu, as the game starts.
+        public void ToMainMenu()
+        {
+            InputManager.Keyboard.SimulatedState = new KeyboardState();
+            Current.Destroy();
+            GameData.CurrentMenu = "Main";
+            GameData.status = GameStatus.Loading;
+            ScreenManager.Start("Screens.gcMenuScreen");
+            Frames(2);
         }
 
         public void Frames(int count)
