@@ -5,6 +5,7 @@ using FlatRedBall.Graphics;
 using FlatRedBall.Input;
 using FlatRedBall.Math;
 using LORDELIO;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Screens;
 using Xunit;
@@ -13,10 +14,15 @@ using Xunit;
 
 namespace AvatarsSkate.Tests
 {
-    // One Game1 for all tests, started as Program starts it and stepped a frame at a time;
-    // the keyboard is fed through the FlatRedBall stand-in.
+    // One Game1 for all tests, started as Program starts it, then stepped a frame (1/60 s of game time) at a time
+    // without waiting for the clock; the keyboard is fed through the FlatRedBall stand-in.
     public sealed class GameHarness : IDisposable
     {
+        static readonly TimeSpan FrameTime = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
+        static readonly MethodInfo UpdateMethod = typeof(Game).GetMethod("Update", BindingFlags.NonPublic | BindingFlags.Instance);
+        static readonly MethodInfo DrawMethod = typeof(Game).GetMethod("Draw", BindingFlags.NonPublic | BindingFlags.Instance);
+        TimeSpan totalTime = TimeSpan.FromSeconds(1);
+
         public Game1 Game { get; private set; }
 
         public GameHarness()
@@ -51,7 +57,10 @@ namespace AvatarsSkate.Tests
         {
             for (int i = 0; i < count; i++)
             {
-                Game.RunOneFrame();
+                totalTime += FrameTime;
+                GameTime time = new GameTime(totalTime, FrameTime);
+                UpdateMethod.Invoke(Game, new object[] { time });
+                DrawMethod.Invoke(Game, new object[] { time });
             }
         }
 
