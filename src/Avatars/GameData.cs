@@ -286,6 +286,7 @@ namespace LORDELIO
         }
         public static void InitializePlayers(int numberOfPlayers)
         {
+            SortPlayers = PlayerSort.None;
             #region Baggage
 
             if (player != null)

@@ -314,7 +314,7 @@ namespace LORDELIO
             placement.DisplayText = Strings.singleDigits[GameData.Player[pNum].avatar.currentPlace];
 
             //coins
-            coins.DisplayText = GameData.Player[pNum].avatar.coins.ToString();
+            coins.DisplayText = Strings.doubleDigits[GameData.Player[pNum].avatar.coins];
 
             //booster
             for (int i = 0; i < booster.Count; i++)

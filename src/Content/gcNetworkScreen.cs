@@ -237,7 +237,7 @@ namespace Screens
                 t1.HorizontalAlignment = HorizontalAlignment.Left;
                 mTexts.Add(FlatRedBall.Graphics.TextManager.AddText(t1));
 
-                Texture2D temp = new Texture2D(FlatRedBallServices.GraphicsDevice, 64, 25, 1, TextureUsage.None, SurfaceFormat.Color);
+                Texture2D temp = new Texture2D(FlatRedBallServices.GraphicsDevice, 64, 25, false, SurfaceFormat.Color);
                 Color[] col = new Color[40*40];
                 for (int i = 0; i < 40 * 40; i++) {
                     col[i] = Color.Gray;
@@ -260,7 +260,7 @@ namespace Screens
                     col[i] = Color.Yellow;
                     col[i].A = 128;
                 }
-                Texture2D temp1 = new Texture2D(FlatRedBallServices.GraphicsDevice, 64, 25, 1, TextureUsage.None, SurfaceFormat.Color);
+                Texture2D temp1 = new Texture2D(FlatRedBallServices.GraphicsDevice, 64, 25, false, SurfaceFormat.Color);
                 temp1.SetData<Color>(col);
                 Sprite highlightSprite = new Sprite();
                 highlightSprite = SpriteManager.AddSprite(temp1);

@@ -98,5 +98,12 @@ namespace Screens
             }
             base.Activity(firstTimeCalled);
         }
+
+        // also when its screen goes before it is answered
+        public override void Destroy()
+        {
+            isUp = false;
+            base.Destroy();
+        }
     }
 }
