@@ -53,14 +53,19 @@ namespace AvatarsSkate.Tests
             Frames(2);
         }
 
-        public void Frames(int count)
+        // draw: false skips Draw (long races draw now and then only: the GL under xvfb renders each drawn frame in
+        // software, some ms each, queued and paid later)
+        public void Frames(int count, bool draw = true)
         {
             for (int i = 0; i < count; i++)
             {
                 totalTime += FrameTime;
                 GameTime time = new GameTime(totalTime, FrameTime);
                 UpdateMethod.Invoke(Game, new object[] { time });
-                DrawMethod.Invoke(Game, new object[] { time });
+                if (draw)
+                {
+                    DrawMethod.Invoke(Game, new object[] { time });
+                }
             }
         }
 
