@@ -217,6 +217,7 @@ namespace Screens
                 else if (LORDELIO.GameData.status == LORDELIO.GameStatus.EndOfGame)
                 {
                     LORDELIO.GameData.status = LORDELIO.GameStatus.Loading;
+                    LORDELIO.GameData.CurrentMenu = "Main";
                     NextScreen = "Screens.gcMenuScreen";
                 }
 

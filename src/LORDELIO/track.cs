@@ -31,6 +31,7 @@ namespace LORDELIO
         int start;
         bool sideLines;
         BasicEffect effect;
+        VertexPositionColor[] vertices; // the road, built on the first Draw after the points or the side lines change
         #endregion
 
         // width, curvature and the flags are not used: the points come as stored in the track list
@@ -50,6 +51,7 @@ namespace LORDELIO
 
         void Measure()
         {
+            vertices = null;
             collideCount = points.Count;
             along = new float[collideCount];
             LapDist = 0;
@@ -110,6 +112,7 @@ namespace LORDELIO
         public void GenerateSideLines(Camera camera, ref List<Sprite> markers, ref SpriteList sprites, bool flag1, bool flag2, bool show)
         {
             sideLines = show;
+            vertices = null;
         }
 
         // grid spot behind the start line, place 0 in front
@@ -239,23 +242,27 @@ namespace LORDELIO
             effect.View = camera.View;
             effect.Projection = camera.Projection;
 
-            List<VertexPositionColor> v = new List<VertexPositionColor>(collideCount * 18);
-            for (int i = 0; i < collideCount; i++)
+            if (vertices == null)
             {
-                TrackExtendedPoint a = points[i], b = points[Wrap(i + 1)];
-                Quad(v, a.Inner, a.Outer, b.Outer, b.Inner, Color.DimGray);
-                if (sideLines)
+                List<VertexPositionColor> v = new List<VertexPositionColor>(collideCount * 18);
+                for (int i = 0; i < collideCount; i++)
                 {
-                    Color kerb = i / 2 % 2 == 0 ? Color.Red : Color.White;
-                    Quad(v, a.Outer, Kerb(a.Outer, a.Inner), Kerb(b.Outer, b.Inner), b.Outer, kerb);
-                    Quad(v, a.Inner, Kerb(a.Inner, a.Outer), Kerb(b.Inner, b.Outer), b.Inner, kerb);
+                    TrackExtendedPoint a = points[i], b = points[Wrap(i + 1)];
+                    Quad(v, a.Inner, a.Outer, b.Outer, b.Inner, Color.DimGray);
+                    if (sideLines)
+                    {
+                        Color kerb = i / 2 % 2 == 0 ? Color.Red : Color.White;
+                        Quad(v, a.Outer, Kerb(a.Outer, a.Inner), Kerb(b.Outer, b.Inner), b.Outer, kerb);
+                        Quad(v, a.Inner, Kerb(a.Inner, a.Outer), Kerb(b.Inner, b.Outer), b.Inner, kerb);
+                    }
                 }
+                vertices = v.ToArray();
             }
             device.BlendState = BlendState.Opaque;
             device.DepthStencilState = DepthStencilState.Default;
             device.RasterizerState = RasterizerState.CullNone;
             effect.CurrentTechnique.Passes[0].Apply();
-            device.DrawUserPrimitives(PrimitiveType.TriangleList, v.ToArray(), 0, v.Count / 3);
+            device.DrawUserPrimitives(PrimitiveType.TriangleList, vertices, 0, vertices.Length / 3);
         }
 
         static Vector3 Kerb(Vector3 edge, Vector3 otherEdge)

@@ -42,7 +42,6 @@ namespace Screens
         public override void Initialize()
         {
             isUp = true;
-            Result = DlgResult.None;
             AddText(Text, 0, 5);
             yesText = AddText(Yes, -5, -5);
             noText = AddText(No, 5, -5);

@@ -24,8 +24,6 @@ namespace Screens
 
         #region Properties
 
-        public string ContentManagerName { get; private set; }
-
         public bool IsActivityFinished { get; set; }
 
         public string NextScreen { get; set; }
@@ -34,7 +32,6 @@ namespace Screens
 
         public Screen(string contentManagerName)
         {
-            ContentManagerName = contentManagerName;
             mLayer = new Layer();
         }
 
@@ -97,7 +94,7 @@ namespace Screens
             SceneTable.Load(sceneName, layer, mSprites, mTexts);
         }
 
-        public Screen LoadPopup(string popupTypeName, bool useNewLayer)
+        public void LoadPopup(string popupTypeName, bool useNewLayer)
         {
             Screen popup = Create(popupTypeName);
             if (!useNewLayer)
@@ -107,7 +104,6 @@ namespace Screens
             InputManager.CurrentFrameInputSuspended = true;
             popup.Initialize();
             mPopups.Add(popup);
-            return popup;
         }
 
         #endregion

@@ -1,5 +1,5 @@
 // Stand-in for the avatar COLLADA animation data type read by AvatarAnimationReader (MultiCustomAnimation.cs);
-// data only, nothing plays or loads it.
+// it keeps nothing, as nothing plays or loads it.
 using Microsoft.Xna.Framework;
 
 namespace CustomAvatarAnimation
@@ -13,13 +13,8 @@ namespace CustomAvatarAnimation
             public Quaternion[] rotation;
         }
 
-        public SFrame[] Frames;
-        public int NumFrames;
-
         public AvatarColladaAnimation(SFrame[] frames, int numFrames)
         {
-            Frames = frames;
-            NumFrames = numFrames;
         }
     }
 }

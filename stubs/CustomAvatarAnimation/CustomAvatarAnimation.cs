@@ -26,7 +26,7 @@ namespace CustomAvatarAnimation
     {
         #region Fields
 
-        public const int BoneCount = 71;
+        const int BoneCount = 71;
 
         TimeSpan length;
         List<Keyframe> keyframes;

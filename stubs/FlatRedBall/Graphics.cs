@@ -7,7 +7,6 @@ namespace FlatRedBall.Graphics
 {
     public enum ColorOperation
     {
-        Texture,
         Add,
         ColorTextureAlpha,
         Modulate
@@ -22,8 +21,7 @@ namespace FlatRedBall.Graphics
 
     public enum VerticalAlignment
     {
-        Top,
-        Center
+        Top
     }
 
     public enum CameraCullMode
@@ -69,7 +67,7 @@ namespace FlatRedBall.Graphics
         public float Red = 1, Green = 1, Blue = 1, AlphaRate, Scale = 1, Spacing = 1, NewLineDistance = 1.4f;
         public BitmapFont Font;
         public HorizontalAlignment HorizontalAlignment;
-        public VerticalAlignment VerticalAlignment = VerticalAlignment.Center;
+        public VerticalAlignment VerticalAlignment;
         float mAlpha = 1;
 
         public Text()

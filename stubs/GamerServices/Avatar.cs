@@ -1,5 +1,5 @@
 // Stand-in for XNA's Xbox avatar types (Microsoft.Xna.Framework.GamerServices), which exist only on the Xbox:
-// descriptions carry just a body type, the renderer draws nothing and gives the skeleton's parent table.
+// descriptions carry nothing, the renderer draws nothing and gives the skeleton's parent table.
 using System;
 using System.Collections.ObjectModel;
 
@@ -26,18 +26,14 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public class AvatarDescription
     {
-        static Random random = new Random();
-
-        public AvatarBodyType BodyType { get; private set; }
-
         public static AvatarDescription CreateRandom()
         {
-            return CreateRandom(random.Next(2) == 0 ? AvatarBodyType.Male : AvatarBodyType.Female);
+            return new AvatarDescription();
         }
 
         public static AvatarDescription CreateRandom(AvatarBodyType bodyType)
         {
-            return new AvatarDescription { BodyType = bodyType };
+            return new AvatarDescription();
         }
     }
 

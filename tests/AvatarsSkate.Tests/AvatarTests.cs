@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using AvatarWrapper;
 using FlatRedBall.Input;
 using LORDELIO;
@@ -20,33 +19,18 @@ namespace AvatarsSkate.Tests
             this.game = game;
         }
 
-        string Text(string name)
-        {
-            return game.Texts.First(t => t.Name == name).DisplayText;
-        }
-
-        // Practice from the main menu (it signs in a profile on the first try) to the setup screen, once its avatars
-        // have loaded and its opening has ended; runs the test there, then signs the profile out again.
+        // Practice from the main menu to the setup screen; runs the test there, then signs the profile out again.
         void OnSetupScreen(Action test)
         {
-            int signedIn = Gamer.SignedInGamers.Count;
             try
             {
-                game.ToMainMenu();
-                for (int i = 0; i < 2 && game.Current.GetType().Name == "gcMenuScreen"; i++)
-                {
-                    game.Press(Keys.Down);
-                    game.Press(Keys.Enter);
-                }
-                game.Until(() => game.Current.GetType().Name == "gcSetupAvatarScreen" && GameData.Player[0].avatar != null);
-                game.Frames(2);
-                game.Until(() => !AvatarRace.Game1.fade.Visible);
+                game.ToPracticeSetup();
                 test();
             }
             finally
             {
                 InputManager.Keyboard.SimulatedState = new KeyboardState();
-                Gamer.SignedInGamers.RemoveRange(signedIn, Gamer.SignedInGamers.Count - signedIn);
+                Gamer.SignedInGamers.Clear();
             }
         }
 
@@ -85,12 +69,12 @@ namespace AvatarsSkate.Tests
             OnSetupScreen(() =>
             {
                 MyAvatar avatar = GameData.Player[0].avatar;
-                Assert.Equal(new[] { "23", "07", "Ability: 23" }, new[] { Text("Speed1"), Text("Available1"), Text("lblAbilities1") });
+                Assert.Equal(new[] { "23", "07", "Ability: 23" }, new[] { game.Text("Speed1"), game.Text("Available1"), game.Text("lblAbilities1") });
                 game.Press(Keys.Right);
-                Assert.Equal(new[] { "24", "06", "Ability: 24" }, new[] { Text("Speed1"), Text("Available1"), Text("lblAbilities1") });
+                Assert.Equal(new[] { "24", "06", "Ability: 24" }, new[] { game.Text("Speed1"), game.Text("Available1"), game.Text("lblAbilities1") });
                 Assert.Equal(24, avatar.AbilityRating(ABILITY.TopSpeed));
                 game.Press(Keys.Left);
-                Assert.Equal(new[] { "23", "07", "Ability: 23" }, new[] { Text("Speed1"), Text("Available1"), Text("lblAbilities1") });
+                Assert.Equal(new[] { "23", "07", "Ability: 23" }, new[] { game.Text("Speed1"), game.Text("Available1"), game.Text("lblAbilities1") });
                 Assert.False(avatar.ChangeAbility(ABILITY.Throw, 99 - 23 + 1));
                 Assert.True(avatar.ChangeAbility(ABILITY.Throw, 99 - 23));
                 Assert.Equal(99, avatar.AbilityRating(ABILITY.Throw));

@@ -50,6 +50,7 @@ namespace AvatarsSkate.Tests
                 body();
                 if (game.Current is TrackEditorScreen)
                 {
+                    game.Press(Keys.Escape);
                     Answer(Keys.Right, Keys.Enter);
                 }
             }
@@ -60,10 +61,9 @@ namespace AvatarsSkate.Tests
             }
         }
 
-        // Back, then the dialog's keys
+        // the keys that answer Back's dialog, then the frames the editor takes to leave or stay
         void Answer(params Keys[] keys)
         {
-            game.Press(Keys.Escape);
             foreach (Keys key in keys)
             {
                 game.Press(key);
@@ -129,12 +129,7 @@ namespace AvatarsSkate.Tests
                 Assert.Equal("Save tracks before exiting?", DialogScreen.Text);
                 Assert.True(DialogScreen.isUp);
                 Assert.False(Field<bool>("_menuUp"));
-                foreach (Keys key in answer)
-                {
-                    game.Press(key);
-                }
-                game.Until(() => !TrackEditorScreen.unload);
-                game.Frames(2);
+                Answer(answer);
 
                 Assert.Equal(leaves, game.Current.GetType().Name == "gcMenuScreen");
                 if (!leaves)
@@ -155,14 +150,14 @@ namespace AvatarsSkate.Tests
             {
                 game.Press(Keys.E);
                 Assert.Equal(0, Field<track>("Track").number);
-                Assert.Equal("Tutorial", game.Texts.FindByName("TrackInfoName").DisplayText);
+                Assert.Equal("Tutorial", game.Text("TrackInfoName"));
                 game.Press(Keys.Q);
                 Assert.Equal(2, Field<track>("Track").number);
 
                 game.Press(Keys.X);
                 Assert.Equal(4, TrackSet.customList.Count);
                 Assert.Equal(3, Field<track>("Track").number);
-                Assert.Equal("track4", game.Texts.FindByName("TrackInfoName").DisplayText);
+                Assert.Equal("track4", game.Text("TrackInfoName"));
                 Assert.Equal(TrackSet.customList[1].Points.Count, Points.Count);
                 Assert.NotSame(TrackSet.customList[1].Points[0], Points[0]);
             });

@@ -29,7 +29,11 @@ namespace AvatarsSkate.Tests
         {
             Game = new Game1();
             Game.RunOneFrame();
+            FirstScreen = Current;
         }
+
+        // the screen the game's first frame ran
+        public Screen FirstScreen { get; private set; }
 
         public Screen Current
         {
@@ -42,6 +46,12 @@ namespace AvatarsSkate.Tests
             get { return (PositionedObjectList<Text>)typeof(Screen).GetField("mTexts", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Current); }
         }
 
+        // The displayed text of the current screen's text of that name.
+        public string Text(string name)
+        {
+            return Texts.FindByName(name).DisplayText;
+        }
+
         // Leaves whatever screen is running and starts again on the main menu, as the game starts.
         public void ToMainMenu()
         {
@@ -51,6 +61,19 @@ namespace AvatarsSkate.Tests
             GameData.status = GameStatus.Loading;
             ScreenManager.Start("Screens.gcMenuScreen");
             Frames(2);
+        }
+
+        // Main menu -> Practice -> the setup screen, once its avatars have loaded and its opening has ended. With no
+        // profile signed in, Practice signs one in on pad One first and the menu starts again on its first row.
+        public void ToPracticeSetup()
+        {
+            ToMainMenu();
+            for (int i = 0; i < 2 && Current.GetType().Name == "gcMenuScreen"; i++)
+            {
+                Press(Keys.Down);
+                Press(Keys.Enter);
+            }
+            Until(() => Current.GetType().Name == "gcSetupAvatarScreen" && !Game1.fade.Visible);
         }
 
         // draw: false skips Draw (long races draw now and then only: the GL under xvfb renders each drawn frame in

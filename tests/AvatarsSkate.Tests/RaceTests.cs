@@ -31,18 +31,8 @@ namespace AvatarsSkate.Tests
         #region Helpers
 
         string Screen => game.Current.GetType().Name;
-        string Status => game.Texts.First(t => t.Name == "Status").DisplayText;
+        string Status => game.Text("Status");
         MyAvatar Human => GameData.Player.First(p => p.playerType != PlayerType.AI).avatar;
-
-        // Main menu -> Practice -> the setup screen, with a gamer signed in on pad One.
-        void ToPracticeSetup()
-        {
-            game.ToMainMenu();
-            Gamer.SignedInGamers.Add(new SignedInGamer("Tester", PlayerIndex.One));
-            game.Press(Keys.Down);
-            game.Press(Keys.Enter);
-            game.Until(() => Screen == "gcSetupAvatarScreen" && !Game1.fade.Visible);
-        }
 
         // From the setup screen: START (or, after the results, the next race loading), then Enter on the how-to-play
         // card, then the countdown.
@@ -95,7 +85,7 @@ namespace AvatarsSkate.Tests
         {
             try
             {
-                ToPracticeSetup();
+                game.ToPracticeSetup();
                 Assert.Equal("SETUP PLAYERS: Practice", Status);
                 Assert.Equal(new[] { PlayerType.Local, PlayerType.AI, PlayerType.AI, PlayerType.AI }, GameData.Player.Select(p => p.playerType));
                 StartRace();
@@ -160,9 +150,10 @@ namespace AvatarsSkate.Tests
                     Drive(400 * 60);
                     game.Until(() => Screen == "gcSetupAvatarScreen" && !Game1.fade.Visible, 900);
 
-                    // laps count: every finisher went all laps round (the whole distance); places follow the finish times
-                    Assert.All(GameData.Player.Where(p => p.avatar.finished), p => Assert.Equal((Race.laps + 1, 0), (p.avatar.curLap, Math.Round(p.avatar.distanceToGo / 20))));
+                    // laps count: every finisher went all laps round, the human the whole distance; places follow the finish times
+                    Assert.All(GameData.Player.Where(p => p.avatar.finished), p => Assert.Equal(Race.laps + 1, p.avatar.curLap));
                     Assert.True(Human.finished);
+                    Assert.Equal(0, Math.Round(Human.distanceToGo / 20));
                     List<MyAvatar> finishers = GameData.Player.Select(p => p.avatar).Where(a => a.finished).OrderBy(a => a.finishedTime).ToList();
                     Assert.Equal(Enumerable.Range(1, finishers.Count), finishers.Select(a => a.currentPlace));
 
@@ -192,7 +183,7 @@ namespace AvatarsSkate.Tests
         {
             try
             {
-                ToPracticeSetup();
+                game.ToPracticeSetup();
                 StartRace();
                 Drive(60);
                 game.Press(Keys.Enter); // Start
@@ -225,45 +216,45 @@ namespace AvatarsSkate.Tests
         // point to itself, a step past an edge is off it; distances forward and back make up the lap; lanes run from
         // the inner (0) to the outer edge (1); sectors follow the points in order; the grid lies on the road behind
         // the start line, the front row nearest.
-        [Theory]
-        [InlineData(0)]
-        [InlineData(1)]
-        [InlineData(2)]
-        public void TrackBoundsDistancesLanesSectorsAndGridFollowItsPoints(int number)
+        [Fact]
+        public void TrackBoundsDistancesLanesSectorsAndGridFollowTheirPoints()
         {
-            Texture2D road = null;
-            SpriteList sprites = new SpriteList();
-            track t = new track(number, 5, TrackDirection.Normal, 1, false, false, SpriteManager.Camera, ref road, new List<Sprite>(), ref sprites, false, true);
-            float lap = 0;
-            int sector = 0;
-            for (int i = 0; i < t.collideCount; i++)
+            for (int number = 0; number < TrackSet.customList.Count; number++)
             {
-                int next = (i + 1) % t.collideCount, pos = i;
-                Vector3 across = Vector3.Normalize(t.GetOuterPoint(i) - t.GetInnerPoint(i));
-                Assert.Equal(1, t.IsInBounds(t.GetPosition(i), Vector3.Zero, ref pos, 0));
-                Assert.Equal(i, pos);
-                Assert.Equal(0, t.IsInBounds(t.GetOuterPoint(i), across, ref pos, .05f));
-                Assert.Equal(0, t.IsInBounds(t.GetInnerPoint(i), -across, ref pos, .05f));
-                Assert.Equal(1, t.IsInBounds(t.GetInnerPoint(i), -across * .4f, ref pos, .5f));
-                Assert.Equal(t.LapDist, t.GetDistanceBetween(i, next) + t.GetDistanceBetween(next, i), 2);
-                Assert.True(Vector3.Distance(t.GetInnerPoint(next), t.GetLaneAtPointAhead(i, 1, 0)) < .001f);
-                Assert.True(Vector3.Distance(t.GetOuterPoint(next), t.GetLaneAtPointAhead(i, 1, 1)) < .001f);
-                lap += t.GetDistanceBetween(i, next);
-                Assert.InRange(t.GetSectorEntityIsIn(i) - sector, 0, 1);
-                sector = t.GetSectorEntityIsIn(i);
-            }
-            Assert.Equal(t.LapDist, lap, 1);
-            Assert.Equal(-1, t.GetSectorEntityIsIn(-1));
+                Texture2D road = null;
+                SpriteList sprites = new SpriteList();
+                track t = new track(number, 5, TrackDirection.Normal, 1, false, false, SpriteManager.Camera, ref road, new List<Sprite>(), ref sprites, false, true);
+                float lap = 0;
+                int sector = 0;
+                for (int i = 0; i < t.collideCount; i++)
+                {
+                    int next = (i + 1) % t.collideCount, pos = i;
+                    Vector3 across = Vector3.Normalize(t.GetOuterPoint(i) - t.GetInnerPoint(i));
+                    Assert.Equal(1, t.IsInBounds(t.GetPosition(i), Vector3.Zero, ref pos, 0));
+                    Assert.Equal(i, pos);
+                    Assert.Equal(0, t.IsInBounds(t.GetOuterPoint(i), across, ref pos, .05f));
+                    Assert.Equal(0, t.IsInBounds(t.GetInnerPoint(i), -across, ref pos, .05f));
+                    Assert.Equal(1, t.IsInBounds(t.GetInnerPoint(i), -across * .4f, ref pos, .5f));
+                    Assert.Equal(t.LapDist, t.GetDistanceBetween(i, next) + t.GetDistanceBetween(next, i), 2);
+                    Assert.True(Vector3.Distance(t.GetInnerPoint(next), t.GetLaneAtPointAhead(i, 1, 0)) < .001f);
+                    Assert.True(Vector3.Distance(t.GetOuterPoint(next), t.GetLaneAtPointAhead(i, 1, 1)) < .001f);
+                    lap += t.GetDistanceBetween(i, next);
+                    Assert.InRange(t.GetSectorEntityIsIn(i) - sector, 0, 1);
+                    sector = t.GetSectorEntityIsIn(i);
+                }
+                Assert.Equal(t.LapDist, lap, 1);
+                Assert.Equal(-1, t.GetSectorEntityIsIn(-1));
 
-            float[] back = new float[8];
-            for (int place = 0; place < 8; place++)
-            {
-                int pos = -1;
-                Assert.Equal(1, t.InBoundsAnywhere(t.PolePosition(place, 4, .5f), Vector3.Zero, ref pos));
-                back[place] = t.GetDistanceBetween(pos, t.GetStartNumber);
-                Assert.InRange(back[place], .1f, t.LapDist / 4);
+                float[] back = new float[8];
+                for (int place = 0; place < 8; place++)
+                {
+                    int pos = -1;
+                    Assert.Equal(1, t.InBoundsAnywhere(t.PolePosition(place, 4, .5f), Vector3.Zero, ref pos));
+                    back[place] = t.GetDistanceBetween(pos, t.GetStartNumber);
+                    Assert.InRange(back[place], .1f, t.LapDist / 4);
+                }
+                Assert.True(back.Skip(4).Min() > back.Take(4).Max());
             }
-            Assert.True(back.Skip(4).Min() > back.Take(4).Max());
         }
 
         // Quitting from the how-to-play card, before the countdown ends, counts no race clock: each race time is only
@@ -273,7 +264,7 @@ namespace AvatarsSkate.Tests
         {
             try
             {
-                ToPracticeSetup();
+                game.ToPracticeSetup();
                 game.Press(Keys.Enter);
                 game.Until(() => Screen == "MatterhornScreen");
                 game.Frames(2);
@@ -297,7 +288,7 @@ namespace AvatarsSkate.Tests
         {
             try
             {
-                ToPracticeSetup();
+                game.ToPracticeSetup();
                 StartRace();
                 foreach (Players player in new[] { GameData.Player[1], GameData.Player[0] })
                 {

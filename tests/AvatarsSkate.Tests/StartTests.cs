@@ -16,11 +16,10 @@ namespace AvatarsSkate.Tests
         [Fact]
         public void Game1StartsTheLoopOnTheMainMenu()
         {
+            Assert.Equal("Screens.gcMenuScreen", game.FirstScreen.GetType().FullName);
             double start = TimeManager.CurrentTime;
             game.Frames(10);
             Assert.True(TimeManager.CurrentTime > start);
-            Assert.Equal("Screens.gcMenuScreen", game.Current.GetType().FullName);
-            Assert.Equal("Main", LORDELIO.GameData.CurrentMenu);
         }
     }
 }

@@ -777,7 +777,7 @@ namespace Screens
             {
                 case LORDELIO.GameStatus.PlayerSetup:
                     GameData.status = LORDELIO.GameStatus.LoadingRound;
-                    NextScreen = "Screens.gcLevelScreen";
+                    NextScreen = "Screens.MatterhornScreen";
 
                     if (GameData.gameType == GameType.Host_Network)
                     {
@@ -789,7 +789,7 @@ namespace Screens
                 
                 case LORDELIO.GameStatus.BetweenRounds:
                     GameData.status = LORDELIO.GameStatus.LoadingRound;
-                    NextScreen = "Screens.gcLevelScreen";
+                    NextScreen = "Screens.MatterhornScreen";
 
                     if (GameData.gameType == GameType.Host_Network)
                     {
@@ -801,7 +801,8 @@ namespace Screens
 
                 case LORDELIO.GameStatus.EndOfGame:
                     GameData.status = LORDELIO.GameStatus.Loading;
-                    NextScreen = "Screens.FrbSplashScreen";
+                    GameData.CurrentMenu = "Main";
+                    NextScreen = "Screens.gcMenuScreen";
 
                     if (GameData.gameType == GameType.Host_Network)
                     {
