@@ -14,20 +14,20 @@ namespace LORDELIO
 
         static Keys[] menuKeys = { Keys.Up, Keys.Down, Keys.Left, Keys.Right, Keys.Enter, Keys.Escape };
 
-        // True on the frame that pad's equivalent of the key was pushed.
+        // True on the frame that pad's equivalent of the key (d-pad or left stick for the arrows) was pushed.
         public static bool IsEquivalentPressed(Keys key, PlayerIndex index)
         {
             Xbox360GamePad pad = InputManager.Xbox360GamePads[(int)index];
             switch (key)
             {
                 case Keys.Up:
-                    return pad.ButtonPushed(Xbox360GamePad.Button.DPadUp);
+                    return pad.ButtonPushed(Xbox360GamePad.Button.DPadUp) || pad.LeftStick.AsDPadPushed(Vector2.UnitY);
                 case Keys.Down:
-                    return pad.ButtonPushed(Xbox360GamePad.Button.DPadDown);
+                    return pad.ButtonPushed(Xbox360GamePad.Button.DPadDown) || pad.LeftStick.AsDPadPushed(-Vector2.UnitY);
                 case Keys.Left:
-                    return pad.ButtonPushed(Xbox360GamePad.Button.DPadLeft);
+                    return pad.ButtonPushed(Xbox360GamePad.Button.DPadLeft) || pad.LeftStick.AsDPadPushed(-Vector2.UnitX);
                 case Keys.Right:
-                    return pad.ButtonPushed(Xbox360GamePad.Button.DPadRight);
+                    return pad.ButtonPushed(Xbox360GamePad.Button.DPadRight) || pad.LeftStick.AsDPadPushed(Vector2.UnitX);
                 case Keys.Enter:
                     return pad.ButtonPushed(Xbox360GamePad.Button.A) || pad.ButtonPushed(Xbox360GamePad.Button.Start);
                 case Keys.Escape:

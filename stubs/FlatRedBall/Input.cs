@@ -92,7 +92,7 @@ namespace FlatRedBall.Input
 
     public class AnalogStick
     {
-        internal Vector2 mPosition;
+        internal Vector2 mPosition, mLastPosition;
 
         public Vector2 Position
         {
@@ -108,6 +108,12 @@ namespace FlatRedBall.Input
         public double Angle
         {
             get => MathFunctions.RegulateAngle((float)System.Math.Atan2(Position.Y, Position.X));
+        }
+
+        // the stick used as a d-pad: pushed past half way in the direction this frame, not last frame
+        public bool AsDPadPushed(Vector2 direction)
+        {
+            return Vector2.Dot(Position, direction) > .5f && Vector2.Dot(mLastPosition, direction) <= .5f;
         }
     }
 
@@ -189,6 +195,7 @@ namespace FlatRedBall.Input
             {
                 mNow |= down[i] ? 1 << i : 0;
             }
+            LeftStick.mLastPosition = LeftStick.mPosition;
             LeftStick.mPosition = left.Length() > 1 ? Vector2.Normalize(left) : left;
             RightStick.mPosition = right.Length() > 1 ? Vector2.Normalize(right) : right;
         }
