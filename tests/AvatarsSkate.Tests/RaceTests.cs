@@ -292,7 +292,9 @@ namespace AvatarsSkate.Tests
                 StartRace();
                 foreach (Players player in new[] { GameData.Player[1], GameData.Player[0] })
                 {
-                    PowerUp gem = PowerUpPool.powerUp.First(g => g.Enabled && g.type == PowerUpType.Coin && Vector3.Distance(g.Center, player.avatar.Position) > 20);
+                    // a coin with no other enabled gem within reach, so the three frames pick up this one only
+                    PowerUp gem = PowerUpPool.powerUp.First(g => g.Enabled && g.type == PowerUpType.Coin && Vector3.Distance(g.Center, player.avatar.Position) > 20
+                        && !PowerUpPool.powerUp.Any(o => o != g && o.Enabled && Vector3.Distance(o.Center, g.Center) < o.bSphere.Radius + player.avatar.boundingSphere.Radius + 1));
                     int coins = player.avatar.coins;
                     player.avatar.Position = player.avatar.lastInBounds = new Vector3(gem.Center.X, 0, gem.Center.Z);
                     game.Frames(3);
