@@ -1,6 +1,6 @@
 // Stand-in for the FlatRedBall engine (not available): FlatRedBall.Input. The keyboard reads MonoGame's keyboard (or
-// Keyboard.SimulatedState when set); the pads read MonoGame's GamePad. While InputManager.CurrentFrameInputSuspended
-// is true nothing is down, pushed or released and the sticks rest.
+// Keyboard.SimulatedState when set); the pads read MonoGame's GamePad (or their own SimulatedState when set). While
+// InputManager.CurrentFrameInputSuspended is true nothing is down, pushed or released and the sticks rest.
 //
 // Pad One also follows the keyboard through this fixed table (KeyButtons and KeySticks below):
 //   Arrow keys          left stick (full tilt) and d-pad      I / K / J / L   right stick up / down / left / right
@@ -142,6 +142,8 @@ namespace FlatRedBall.Input
 
         #endregion
 
+        // when set, read instead of MonoGame's GamePad (tests set pads this way)
+        public GamePadState? SimulatedState;
         readonly PlayerIndex mIndex;
         int mNow, mLast;
 
@@ -155,7 +157,7 @@ namespace FlatRedBall.Input
 
         internal void Update()
         {
-            GamePadState state = GamePad.GetState(mIndex);
+            GamePadState state = SimulatedState ?? GamePad.GetState(mIndex);
             bool[] down =
             {
                 state.Buttons.A == ButtonState.Pressed, state.Buttons.B == ButtonState.Pressed,
