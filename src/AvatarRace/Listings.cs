@@ -25,7 +25,9 @@ namespace LORDELIO
         public int playerID = 0;
         public Microsoft.Xna.Framework.PlayerIndex pIndex;
         public bool assignedIndex = false;
+        [System.Xml.Serialization.XmlIgnore]
         public AvatarWrapper.MyAvatar avatar;
+        [System.Xml.Serialization.XmlIgnore]
         public Microsoft.Xna.Framework.GamerServices.SignedInGamer gamer;
 
         public PlayerType playerType = PlayerType.Local;

@@ -428,7 +428,7 @@ namespace LORDELIO
         public static string GetPlayerNames()
         {
             string names = Player[0].Name;
-            for (int i = 1; i < numPlayers; i++)
+            for (int i = 1; i < Player.Count; i++)
             {
                 names = names + "," + Player[i].Name;
             }

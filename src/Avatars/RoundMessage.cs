@@ -50,7 +50,7 @@ namespace LORDELIO
         {
             switch (type)
             {
-                case ("GameDataSave"):
+                case ("LORDELIO.GameDataSave"):
                     {
                         GameDataSave data = (GameDataSave)XmlFunctions.XmlDeserialize(typeof(GameDataSave), new StringReader(info.Replace("%", "<").Replace("^", ">")));
                         break;

@@ -117,6 +117,7 @@ namespace Screens
             if (mTexts.FindByName("Menu") != null){
                 t = mTexts.FindByName("Menu");
                 t.Name = "Play";
+                maxMenuY = t.Y;
             }
             else
             {

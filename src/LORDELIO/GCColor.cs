@@ -8,7 +8,11 @@ namespace LORDELIO
     public class GCColor
     {
         public float R, G, B;
-        string name;
+
+        // for the XML of a player sent over the network
+        public GCColor()
+        {
+        }
 
         public GCColor(Color color)
         {
@@ -16,14 +20,14 @@ namespace LORDELIO
             R = v.X;
             G = v.Y;
             B = v.Z;
-            PropertyInfo named = typeof(Color).GetProperties(BindingFlags.Public | BindingFlags.Static)
-                .LastOrDefault(p => p.PropertyType == typeof(Color) && (Color)p.GetValue(null) == color);
-            name = named != null ? named.Name : color.ToString();
         }
 
         public override string ToString()
         {
-            return name;
+            Color color = new Color(R, G, B);
+            PropertyInfo named = typeof(Color).GetProperties(BindingFlags.Public | BindingFlags.Static)
+                .LastOrDefault(p => p.PropertyType == typeof(Color) && (Color)p.GetValue(null) == color);
+            return named != null ? named.Name : color.ToString();
         }
 
         public override bool Equals(object obj)

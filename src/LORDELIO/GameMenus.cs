@@ -31,7 +31,7 @@ namespace LORDELIO
             // Main's Sound text is refreshed by the screen on every load
             Menu.Add(new Menus("Main", "Play Now", "PlayNow", "Practice", "Practice", "Track Editor", "Editor",
                 "Settings", "Settings", "How to Play", "How", "Credits", "Credits", "Sound FX: ON", "Sound", "Exit", "Exit"));
-            Menu.Add(new Menus("Settings", settings));
+            Menu.Add(new Menus("Settings", new[] { "Game Type: " + GameData.GetGameType(), "GameType" }.Concat(settings).ToArray()));
             Menu.Add(new Menus("Competition", new[] { "Player Setup", "PlayerSetup" }.Concat(settings).ToArray()));
         }
     }

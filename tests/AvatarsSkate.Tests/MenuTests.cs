@@ -142,9 +142,10 @@ namespace AvatarsSkate.Tests
             game.ToMainMenu();
             Choose("Settings");
             Assert.Equal("Settings", GameData.CurrentMenu);
-            string[] shown = { "Number of Races: 2", "Number of Players: 4", "Venue: Random", "Difficulty: Highschool",
+            string[] shown = { "Game Type: Local", "Number of Races: 2", "Number of Players: 4", "Venue: Random", "Difficulty: Highschool",
                 "Minimum Laps: 3", "Maximum Laps: 3", "Back to Main" };
-            foreach (string text in shown.Take(6))
+            game.Press(Keys.Down);
+            foreach (string text in shown.Skip(1).Take(6))
             {
                 Assert.Equal(text, Row);
                 game.Press(Keys.Enter);
@@ -159,6 +160,7 @@ namespace AvatarsSkate.Tests
         // Unlocked: each row steps and wraps by GameData's rules (Enter and Right step as one, Left the other way;
         // Difficulty the other way round; the minimum laps never pass the maximum).
         [Theory]
+        [InlineData("Game Type", new[] { Keys.Left, Keys.Enter, Keys.Right }, "Game Type: Host Network")]
         [InlineData("Races", new[] { Keys.Left, Keys.Left, Keys.Right }, "Number of Races: 1")]
         [InlineData("Number of Players", new[] { Keys.Enter, Keys.Right, Keys.Right, Keys.Left }, "Number of Players: 12")]
         [InlineData("Venue", new[] { Keys.Right, Keys.Left, Keys.Left }, "Venue: Fiji")]
@@ -182,6 +184,7 @@ namespace AvatarsSkate.Tests
             finally
             {
                 Guide.SimulateTrialMode = true;
+                GameData.gameType = GameType.Local;
                 GameData.numRounds = 2;
                 GameData.numPlayers = 4;
                 GameData.Venue = Venue.Random;

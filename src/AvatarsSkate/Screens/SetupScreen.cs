@@ -386,6 +386,7 @@ namespace Screens
                                     if (mTexts.FindByName("Proceed").DisplayText.Contains("Ready"))
                                     {
                                         GameData.Player[GameData.myPlayer].status = PlayerStatus.Ready;
+                                        NetworkFunctions.SendMessage(XmlFunctions.base64Encode(XmlFunctions.XmlSerialize(GameData.Player[GameData.myPlayer], null, true)));
 
                                         UpdateAllPlayers();
                                     }
@@ -572,7 +573,7 @@ namespace Screens
                 bool goodColor = false;
                 while (goodColor == false)
                 {
-                    color--;
+                    color = (color - moved + GameData.GameColors.Count) % GameData.GameColors.Count;
                     if (color < 0)
                         color = GameData.GameColors.Count - 1;
 
@@ -778,6 +779,12 @@ namespace Screens
                 case LORDELIO.GameStatus.PlayerSetup:
                     GameData.status = LORDELIO.GameStatus.LoadingRound;
                     NextScreen = "Screens.MatterhornScreen";
+                    Competition.MakeRandomCompetition(GameData.numRounds, GameData.Difficulty, GameData.Venue, GameData.MinLaps, GameData.MaxLaps);
+                    for (int i = 0; i < GameData.Player.Count; i++)
+                    {
+                        GameData.Player[i].LoadAvatar(SpriteManager.Camera, false, i);
+                        GameData.Player[i].avatar.LoadAttributes(GameData.Player[i].ranking, true, GameData.Player[i].playerType);
+                    }
 
                     if (GameData.gameType == GameType.Host_Network)
                     {
@@ -834,6 +841,14 @@ namespace Screens
 
         public override void Activity(bool firstTimeCalled)
         {
+            // what the room's other players sent
+            int lastMessage = NetworkFunctions.LastMessage;
+            NetworkFunctions.Activity();
+            if (lastMessage != NetworkFunctions.LastMessage)
+            {
+                UpdateAllPlayers();
+            }
+
             bool processingGamePad = false;
             if (Guide.IsVisible || GuideState.wasVisible)
             {
@@ -1001,7 +1016,7 @@ namespace Screens
                                         for (int s = 0; s < Gamer.SignedInGamers.Count; s++)
                                         {
                                             //can't just grab at index because controllers don't need to be in order
-                                            if (Gamer.SignedInGamers[s].PlayerIndex == GameData.controllingPlayer)
+                                            if ((int)Gamer.SignedInGamers[s].PlayerIndex == i)
                                                 sig = Gamer.SignedInGamers[s];
                                         }
 

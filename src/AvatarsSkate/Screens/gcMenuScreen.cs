@@ -487,6 +487,11 @@ namespace Screens
                             ((AttachableList<Text>)mTexts).FindByName("MinLaps").DisplayText = "Minimum Laps: " + GameData.MinLaps;
                             ((AttachableList<Text>)mTexts).FindByName("MaxLaps").DisplayText = "Maximum Laps: " + GameData.MaxLaps;
                         }
+                        else if (proc.Contains("Game Type"))
+                        {
+                            GameData.gameType = (GameType)(1 + (int)GameData.gameType);
+                            ((AttachableList<Text>)mTexts).FindByName("GameType").DisplayText = "Game Type: " + GameData.GetGameType();
+                        }
                         else if (proc.Contains("Exit") || proc.Contains("Back to Main"))
                         {
                             try
@@ -572,6 +577,11 @@ namespace Screens
                             ((AttachableList<Text>)mTexts).FindByName("MinLaps").DisplayText = "Minimum Laps: " + GameData.MinLaps;
                             ((AttachableList<Text>)mTexts).FindByName("MaxLaps").DisplayText = "Maximum Laps: " + GameData.MaxLaps;
                         }
+                        else if (proc.Contains("Game Type"))
+                        {
+                            GameData.gameType = (GameType)((int)GameData.gameType - 1);
+                            ((AttachableList<Text>)mTexts).FindByName("GameType").DisplayText = "Game Type: " + GameData.GetGameType();
+                        }
                         break;
                     case Keys.Right:
                         // get the text value of the menu item at the selector's position
@@ -639,6 +649,11 @@ namespace Screens
                             GameData.SetMaxLaps(1);
                             ((AttachableList<Text>)mTexts).FindByName("MinLaps").DisplayText = "Minimum Laps: " + GameData.MinLaps;
                             ((AttachableList<Text>)mTexts).FindByName("MaxLaps").DisplayText = "Maximum Laps: " + GameData.MaxLaps;
+                        }
+                        else if (proc.Contains("Game Type"))
+                        {
+                            GameData.gameType = (GameType)(1 + (int)GameData.gameType);
+                            ((AttachableList<Text>)mTexts).FindByName("GameType").DisplayText = "Game Type: " + GameData.GetGameType();
                         }
                         break;
                 }

@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using AvatarRace;
+using LobbyServer;
+using LORDELIO;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace AvatarsSkate.Tests
+{
+    // Issue 13, the network lobby: each test starts the lobby server stand-in on a free port and points the game's
+    // setting at it; the room's other side is played here over HTTP with the game's own records.
+    [Collection("Game")]
+    public class LobbyTests : IDisposable
+    {
+        static readonly HttpClient http = new HttpClient();
+        readonly GameHarness game;
+        readonly Lobby lobby;
+        readonly string address;
+
+        public LobbyTests(GameHarness game)
+        {
+            this.game = game;
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            address = "http://localhost:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+            free.Stop();
+            lobby = new Lobby(address);
+            lobby.Start();
+            NetworkFunctions.serverAddress = address;
+            Gamer.SignedInGamers.Add(new SignedInGamer("Skater", PlayerIndex.One));
+        }
+
+        public void Dispose()
+        {
+            game.ToMainMenu();
+            NetworkFunctions.ResetNetworkInfo(true);
+            GameData.gameType = GameType.Local;
+            GameData.gamePass = "WW3";
+            Gamer.SignedInGamers.Clear();
+            lobby.Stop();
+        }
+
+        #region Helpers
+
+        T Read<T>(string action, string phpString)
+        {
+            string xml = http.PostAsync(address + "?action=" + action, new StringContent(phpString)).Result.Content.ReadAsStringAsync().Result;
+            return (T)XmlFunctions.XmlDeserialize(typeof(T), new StringReader(xml));
+        }
+
+        List<GameRoom> Rooms
+        {
+            get { return Read<GameRoomTable>("rooms", "&gameName=" + NetworkFunctions.GameName).gameRoom; }
+        }
+
+        void Send(int roomID, string sender, object record)
+        {
+            Read<MessageRecord>("post", "&roomID=" + roomID + new MessageRecord(sender, XmlFunctions.base64Encode(XmlFunctions.XmlSerialize(record, null, true))).ToPhpString());
+        }
+
+        // the room's messages that hold a T
+        List<T> Messages<T>(int roomID)
+        {
+            return Read<MessageQue>("messages", "&roomID=" + roomID + "&seqID=0").messages
+                .Select(m => XmlFunctions.base64Decode(m.message).Replace("(", "<").Replace(")", ">"))
+                .Where(xml => xml.Contains("<" + typeof(T).Name))
+                .Select(xml => (T)XmlFunctions.XmlDeserialize(typeof(T), new StringReader(xml))).ToList();
+        }
+
+        // Settings -> Game Type stepped to the right -> Back -> Play Now: the lobby screen
+        void ToLobby(int steps)
+        {
+            game.ToMainMenu();
+            game.Press(Keys.Down);
+            game.Press(Keys.Down);
+            game.Press(Keys.Down);
+            game.Press(Keys.Enter);
+            Assert.Equal("Game Type: Local", game.Text("GameType"));
+            for (int i = 0; i < steps; i++)
+            {
+                game.Press(Keys.Right);
+            }
+            game.Press(Keys.Escape);
+            game.Press(Keys.Enter);
+            game.Until(() => Screen == "gcNetworkScreen");
+        }
+
+        string Screen
+        {
+            get { return game.Current.GetType().Name; }
+        }
+
+        #endregion
+
+        [Fact]
+        public void HostOpensARoomAndStartsTheRaceOnceTheJoinerIsReady()
+        {
+            ToLobby(1);
+            Assert.Equal("Game Type: Host Network", "Game Type: " + GameData.GetGameType());
+            game.Until(() => game.Text("Play").StartsWith("Enter Room "));
+            int roomID = NetworkFunctions.GetServerRoomID;
+            Assert.Equal("Enter Room " + roomID, game.Text("Play"));
+            game.Press(Keys.Enter);
+            Assert.Equal("gcSetupScreen", Screen);
+            GameRoom room = Rooms.Single();
+            Assert.Equal(roomID, room.roomID);
+            Assert.Equal(GameData.gamePass, room.gamePass);
+            Assert.Equal(string.Join(",", GameData.Player.Select(p => p.Name)), room.player_names);
+
+            // the joiner asks for a place, takes the one the host gives it and says it is ready
+            Send(roomID, "Joiner", new JoinRequest("Joiner", room.gamePass, "Join"));
+            game.Until(() => Messages<Players>(roomID).Count == 1, 60);
+            Players place = Messages<Players>(roomID).Single();
+            Assert.Equal("Joiner", place.Name);
+            Assert.Equal("Waiting for Players", game.Text("Proceed"));
+            place.status = PlayerStatus.Ready;
+            Send(roomID, "Joiner", place);
+            game.Until(() => game.Text("Proceed") == "START GAME", 60);
+            Assert.Equal(PlayerType.Multiplayer, GameData.Player[1].playerType);
+
+            // the players of an earlier test, whose profiles it signed out, were seen as signing out
+            Game1.signedOutAPlayer = false;
+            game.Press(Keys.Space);
+            Assert.Equal("MatterhornScreen", Screen);
+            Assert.Equal("Start", Messages<JoinRequest>(roomID).Last().action);
+            Assert.Equal(GameData.Player.Count + 2, Messages<Players>(roomID).Count);
+            game.Frames(2);
+            game.Press(Keys.Enter);
+            game.Until(() => Race.startedRace);
+        }
+
+        [Fact]
+        public void JoinerChoosesARoomWithItsPasswordAndLoadsWhenTheHostStarts()
+        {
+            GameRoom room = new GameRoom { gameName = NetworkFunctions.GameName, gameMode = "Single Shot", gameTitle = "Race", gamePass = "WW3x",
+                players = 4, player_names = "Host,Ann,Bob,Cy", observer_names = "", parameters = "" };
+            room = Read<GameRoom>("publish", room.ToPhpString());
+            ToLobby(2);
+            game.Until(() => game.Text("lineRoomID0") == room.roomID.ToString());
+            Assert.Equal("Race", game.Text("lineGameTitle0"));
+            game.Press(Keys.Down);
+            game.Press(Keys.Down);
+            game.Press(Keys.Enter);
+            game.Press(Keys.Enter);
+            Assert.Equal("Incorrect Password", game.Text("Play"));
+            game.Press(Keys.Down);
+            game.Press(Keys.X);
+            Assert.Equal("Join Game", game.Text("Play"));
+            game.Press(Keys.Up);
+            game.Press(Keys.Enter);
+            Assert.Equal("gcSetupScreen", Screen);
+            Assert.Equal("Host", game.Text("Player1"));
+
+            // the host gives the joiner its place; the joiner's Ready reaches the room; then the host starts
+            JoinRequest join = Messages<JoinRequest>(room.roomID).Single();
+            Assert.Equal(("Join", "WW3x"), (join.action, join.gamePass));
+            Send(room.roomID, "Host", new Players(GameData.GameColors[1]) { playerID = 102, Name = join.sender, playerType = PlayerType.Multiplayer,
+                status = PlayerStatus.Waiting_For_Players });
+            game.Until(() => game.Text("Proceed") == "Ready", 60);
+            Assert.Equal(join.sender, game.Text("Player2"));
+            game.Press(Keys.Space);
+            game.Until(() => Messages<Players>(room.roomID).Any(p => p.Name == join.sender && p.status == PlayerStatus.Ready), 60);
+            Send(room.roomID, "Host", new JoinRequest("Host", room.gamePass, "Start"));
+            game.Until(() => game.Text("Proceed") == "Loading Game...", 60);
+
+            game.Press(Keys.Escape);
+            Assert.Equal("gcMenuScreen", Screen);
+            Assert.Equal("Leave", Messages<JoinRequest>(room.roomID).Last().action);
+        }
+
+        // Escape on the host's lobby screen closes its room on the server
+        [Fact]
+        public void HostLeavingTheLobbyClosesItsRoom()
+        {
+            ToLobby(1);
+            game.Until(() => Rooms.Count == 1);
+            game.Press(Keys.Escape);
+            Assert.Equal("gcMenuScreen", Screen);
+            Assert.Empty(Rooms);
+        }
+    }
+}
