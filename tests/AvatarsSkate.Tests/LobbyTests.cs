@@ -22,7 +22,7 @@ namespace AvatarsSkate.Tests
     {
         static readonly HttpClient http = new HttpClient();
         readonly GameHarness game;
-        readonly Lobby lobby;
+        Lobby lobby;
         readonly string address;
 
         public LobbyTests(GameHarness game)
@@ -93,6 +93,16 @@ namespace AvatarsSkate.Tests
             game.Until(() => Screen == "gcNetworkScreen");
         }
 
+        // a host's lobby -> its room opened on the server -> Enter: player setup; answers the room's id
+        int HostRoom()
+        {
+            ToLobby(1);
+            game.Until(() => game.Text("Play").StartsWith("Enter Room "));
+            game.Press(Keys.Enter);
+            Assert.Equal("gcSetupScreen", Screen);
+            return NetworkFunctions.GetServerRoomID;
+        }
+
         string Screen
         {
             get { return game.Current.GetType().Name; }
@@ -100,16 +110,12 @@ namespace AvatarsSkate.Tests
 
         #endregion
 
+        #region Jobs
+
         [Fact]
         public void HostOpensARoomAndStartsTheRaceOnceTheJoinerIsReady()
         {
-            ToLobby(1);
-            Assert.Equal("Game Type: Host Network", "Game Type: " + GameData.GetGameType());
-            game.Until(() => game.Text("Play").StartsWith("Enter Room "));
-            int roomID = NetworkFunctions.GetServerRoomID;
-            Assert.Equal("Enter Room " + roomID, game.Text("Play"));
-            game.Press(Keys.Enter);
-            Assert.Equal("gcSetupScreen", Screen);
+            int roomID = HostRoom();
             GameRoom room = Rooms.Single();
             Assert.Equal(roomID, room.roomID);
             Assert.Equal(GameData.gamePass, room.gamePass);
@@ -176,6 +182,55 @@ namespace AvatarsSkate.Tests
             Assert.Equal("Leave", Messages<JoinRequest>(room.roomID).Last().action);
         }
 
+        #endregion
+
+        #region Rules
+
+        // A host gives a place only to a join with its password, and takes it back when that player leaves
+        [Fact]
+        public void HostGivesAPlaceForItsPasswordOnlyAndTakesItBackWhenThePlayerLeaves()
+        {
+            int roomID = HostRoom();
+            Send(roomID, "Wrong", new JoinRequest("Wrong", GameData.gamePass + "x", "Join"));
+            Send(roomID, "Joiner", new JoinRequest("Joiner", GameData.gamePass, "Join"));
+            game.Until(() => Messages<Players>(roomID).Count == 1, 60);
+            Assert.Equal(("Joiner", PlayerType.Multiplayer), (GameData.Player[1].Name, GameData.Player[1].playerType));
+            Send(roomID, "Joiner", new JoinRequest("Joiner", GameData.gamePass, "Leave"));
+            game.Until(() => GameData.Player[1].playerType == PlayerType.AI, 60);
+            Assert.Equal(PlayerStatus.Left_Game, GameData.Player[1].status);
+        }
+
+        // On player setup Down steps a colour to the previous free one and Up to the next
+        [Fact]
+        public void PlayerColourStepsDownAndUpThroughTheFreeColours()
+        {
+            HostRoom();
+            GCColor first = GameData.Player[0].color;
+            game.Press(Keys.Down);
+            game.Press(Keys.Right);
+            game.Press(Keys.Right);
+            game.Press(Keys.Right);
+            game.Press(Keys.Down);
+            Assert.NotEqual(first, GameData.Player[0].color);
+            Assert.Equal(GameData.Player[0].color.ToString(), game.Text("Funds1"));
+            game.Press(Keys.Up);
+            Assert.Equal(first, GameData.Player[0].color);
+        }
+
+        // With no server the lobby shows why and tries again until one answers
+        [Fact]
+        public void WithNoServerTheLobbySaysWhyAndTriesAgain()
+        {
+            lobby.Stop();
+            ToLobby(1);
+            Assert.DoesNotContain("Idle", game.Text("urlTest"));
+            game.Press(Keys.Enter);
+            Assert.Equal(("gcNetworkScreen", "Enter Room"), (Screen, game.Text("Play")));
+            lobby = new Lobby(address);
+            lobby.Start();
+            game.Until(() => game.Text("Play") == "Enter Room " + NetworkFunctions.GetServerRoomID, 60);
+        }
+
         // Escape on the host's lobby screen closes its room on the server
         [Fact]
         public void HostLeavingTheLobbyClosesItsRoom()
@@ -186,5 +241,7 @@ namespace AvatarsSkate.Tests
             Assert.Equal("gcMenuScreen", Screen);
             Assert.Empty(Rooms);
         }
+
+        #endregion
     }
 }
