@@ -76,6 +76,21 @@ namespace AvatarsSkate.Tests
             Until(() => Current.GetType().Name == "gcSetupAvatarScreen" && !Game1.fade.Visible);
         }
 
+        // From the setup screen: START (or, after the results, the next race loading), then Enter on the how-to-play
+        // card, then the countdown.
+        public void StartRace(bool fromSetup = true)
+        {
+            if (fromSetup)
+            {
+                Until(() => !Game1.fade.Visible);
+                Press(Keys.Enter);
+            }
+            Until(() => Current.GetType().Name == "MatterhornScreen");
+            Frames(2);
+            Press(Keys.Enter);
+            Until(() => Race.startedRace);
+        }
+
         // draw: false skips Draw (long races draw now and then only: the GL under xvfb renders each drawn frame in
         // software, some ms each, queued and paid later)
         public void Frames(int count, bool draw = true)

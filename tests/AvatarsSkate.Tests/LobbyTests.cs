@@ -139,9 +139,7 @@ namespace AvatarsSkate.Tests
             Assert.Equal("Start", Messages<JoinRequest>(roomID).Last().action);
             Assert.Equal(GameData.Player.Count + 2, Messages<Players>(roomID).Count);
             Assert.Equal(NetworkFunctions.LastMessage, Rooms.Single().gameInProgress);
-            game.Frames(2);
-            game.Press(Keys.Enter);
-            game.Until(() => Race.startedRace);
+            game.StartRace(false);
         }
 
         [Fact]

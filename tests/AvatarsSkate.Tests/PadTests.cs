@@ -50,12 +50,7 @@ namespace AvatarsSkate.Tests
                 Assert.Equal(PlayerType.Local, GameData.Player[1].playerType);
 
                 // the race: two humans, two HUDs; pad Two's stick moves player 2 only
-                game.Until(() => !Game1.fade.Visible);
-                game.Press(Keys.Enter);
-                game.Until(() => game.Current.GetType().Name == "MatterhornScreen");
-                game.Frames(2);
-                game.Press(Keys.Enter);
-                game.Until(() => Race.startedRace);
+                game.StartRace();
                 Assert.Equal(2, GameData.Player.FindAll(p => p.playerType == PlayerType.Local).Count);
                 Assert.Equal(2, ((IList)typeof(HUD).GetField("huds", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Count);
                 Vector3 one = GameData.Player[0].avatar.Position, two = GameData.Player[1].avatar.Position;

@@ -34,21 +34,6 @@ namespace AvatarsSkate.Tests
         string Status => game.Text("Status");
         MyAvatar Human => GameData.Player.First(p => p.playerType != PlayerType.AI).avatar;
 
-        // From the setup screen: START (or, after the results, the next race loading), then Enter on the how-to-play
-        // card, then the countdown.
-        void StartRace(bool fromSetup = true)
-        {
-            if (fromSetup)
-            {
-                game.Until(() => !Game1.fade.Visible);
-                game.Press(Keys.Enter);
-            }
-            game.Until(() => Screen == "MatterhornScreen");
-            game.Frames(2);
-            game.Press(Keys.Enter);
-            game.Until(() => Race.startedRace);
-        }
-
         // Points the human's stick (the arrows) at the middle of the track a few points ahead, with the keys given,
         // until the frames are run or the race screen is left; draws every tenth frame.
         void Drive(int frames, params Keys[] more)
@@ -88,7 +73,7 @@ namespace AvatarsSkate.Tests
                 game.ToPracticeSetup();
                 Assert.Equal("SETUP PLAYERS: Practice", Status);
                 Assert.Equal(new[] { PlayerType.Local, PlayerType.AI, PlayerType.AI, PlayerType.AI }, GameData.Player.Select(p => p.playerType));
-                StartRace();
+                game.StartRace();
                 Assert.Equal((0, "Tutorial"), (Race.Track.number, TrackSet.customList[0].Name));
 
                 // steering: the arrows turn the human and carry it along the road
@@ -145,7 +130,7 @@ namespace AvatarsSkate.Tests
                 for (int race = 1; race <= 2; race++)
                 {
                     string name = Competition.RaceInfo[race - 1].name;
-                    StartRace(race == 1);
+                    game.StartRace(race == 1);
                     Assert.True(Race.Track.number > 0);
                     Drive(400 * 60);
                     game.Until(() => Screen == "gcSetupAvatarScreen" && !Game1.fade.Visible, 900);
@@ -184,7 +169,7 @@ namespace AvatarsSkate.Tests
             try
             {
                 game.ToPracticeSetup();
-                StartRace();
+                game.StartRace();
                 Drive(60);
                 game.Press(Keys.Enter); // Start
                 Assert.True(DialogScreen.isUp);
@@ -289,7 +274,7 @@ namespace AvatarsSkate.Tests
             try
             {
                 game.ToPracticeSetup();
-                StartRace();
+                game.StartRace();
                 foreach (Players player in new[] { GameData.Player[1], GameData.Player[0] })
                 {
                     // a coin with no other enabled gem within reach, so the three frames pick up this one only
