@@ -41,7 +41,8 @@ namespace Microsoft.Xna.Framework.GamerServices
             return Task.CompletedTask;
         }
 
-        // signs in one local profile at the first free PlayerIndex
+        // signs in one local profile at the first free PlayerIndex, named "Player <pad>-<process id>" so that no other
+        // running game has the same gamertag, as on Xbox Live
         public static void ShowSignIn(int paneCount, bool onlineOnly)
         {
             IsVisible = true;
@@ -49,7 +50,7 @@ namespace Microsoft.Xna.Framework.GamerServices
             {
                 if (!Gamer.SignedInGamers.Exists(g => g.PlayerIndex == index))
                 {
-                    Gamer.SignedInGamers.Add(new SignedInGamer("Player " + ((int)index + 1), index));
+                    Gamer.SignedInGamers.Add(new SignedInGamer("Player " + ((int)index + 1) + "-" + Environment.ProcessId, index));
                     return;
                 }
             }
