@@ -135,7 +135,7 @@ namespace LORDELIO
             foreach (MessageRecord record in que.messages)
             {
                 lastMessage = record.seqID;
-                string xml = XmlFunctions.base64Decode(record.message).Replace("(", "<").Replace(")", ">");
+                string xml = Decode(record.message);
                 if (record.sender == curUserName)
                 {
                     continue;
@@ -190,8 +190,7 @@ namespace LORDELIO
             GameRoom room = gameRoomTable.gameRoom[record];
             if (!string.IsNullOrEmpty(room.parameters))
             {
-                string xml = XmlFunctions.base64Decode(room.parameters).Replace("(", "<").Replace(")", ">");
-                ((GameDataSave)XmlFunctions.XmlDeserialize(typeof(GameDataSave), new StringReader(xml))).UpdateGameDataFromSave();
+                ((GameDataSave)XmlFunctions.XmlDeserialize(typeof(GameDataSave), new StringReader(Decode(room.parameters)))).UpdateGameDataFromSave();
             }
             GameData.gameTitle = room.gameTitle;
             GameData.gamePass = room.gamePass;
@@ -250,6 +249,12 @@ namespace LORDELIO
             {
                 curUserName = hostName = "";
             }
+        }
+
+        // the XML of a record sent as a message or a room's parameters: base64, with its brackets turned into ( )
+        static string Decode(string encoded)
+        {
+            return XmlFunctions.base64Decode(encoded).Replace("(", "<").Replace(")", ">");
         }
 
         static string Post(string action, string phpString)
