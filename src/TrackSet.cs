@@ -272,17 +272,16 @@ namespace LORDELIO
             fileName = filename;
             if (customList == null || reload)
             {
-                System.IO.StreamReader sr = new StreamReader(TitleContainer.OpenStream(filename));
+                using System.IO.StreamReader sr = new StreamReader(TitleContainer.OpenStream(filename));
                 customList = (List<CustomTrack>)XmlFunctions.XmlDeserialize(typeof(List<CustomTrack>), sr);
             }
         }
 
         public static void InitializeFromSplineList(string filename)
         {
-            customList = new List<CustomTrack>();
-
             if (splineList == null)
             {
+                customList = new List<CustomTrack>();
                 splineList = FlatRedBallServices.Load<List<Spline>>(filename);
                 foreach (Spline s in splineList)
                 {
@@ -313,7 +312,7 @@ namespace LORDELIO
 
         public static int AddNewTrack()
         {
-            customList.Add(new CustomTrack(customList[1]));
+            customList.Add(new CustomTrack(customList[Math.Min(1, customList.Count - 1)]));
             customList[customList.Count - 1].Name = "track" + customList.Count;
             
             return customList.Count - 1;

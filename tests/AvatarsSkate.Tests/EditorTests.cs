@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using FlatRedBall;
 using FlatRedBall.Input;
 using LORDELIO;
 using Microsoft.Xna.Framework.Input;
@@ -163,6 +165,42 @@ namespace AvatarsSkate.Tests
             });
         }
 
+        // a tracks list of one track: X copies that one
+        [Fact]
+        public void XAddsACopyToAListOfOneTrack()
+        {
+            TrackSet.customList.RemoveRange(1, TrackSet.customList.Count - 1);
+            InEditor(() =>
+            {
+                game.Press(Keys.X);
+                Assert.Equal(2, TrackSet.customList.Count);
+                Assert.Equal(1, Field<track>("Track").number);
+                Assert.Equal(TrackSet.customList[0].Points.Count, Points.Count);
+            });
+        }
+
+        // on Fiji the sand under the track stays when another track is shown
+        [Fact]
+        public void FijiKeepsItsSandOnAnotherTrack()
+        {
+            Venue venue = GameData.Venue;
+            GameData.Venue = Venue.Fiji;
+            try
+            {
+                InEditor(() =>
+                {
+                    Sprite sand = SpriteManager.ZBufferedSprites.Find(s => s.Y == -0.02f);
+                    Assert.NotNull(sand);
+                    game.Press(Keys.E);
+                    Assert.Contains(sand, SpriteManager.ZBufferedSprites);
+                });
+            }
+            finally
+            {
+                GameData.Venue = venue;
+            }
+        }
+
         // menu hidden: RT / LT pick control points (the last, repeating point 0, is skipped); the left stick moves the
         // point (point 0 takes the last with it); LB and the stick change its width within 2.5..12
         [Fact]
@@ -190,6 +228,7 @@ namespace AvatarsSkate.Tests
                 Hold(60, Keys.Q, Keys.Down);
                 Assert.InRange(Points[0].Radius, width - 1.1f, width - 0.9f);
                 Assert.Equal(Points[0].Radius, Points[Points.Count - 1].Radius);
+                Assert.Equal(CustomTrack.GenerateTrackPoints(Points).Select(p => p.Radius), TrackSet.customList[2].ExtendedPoints.Select(p => p.Radius));
                 Hold(600, Keys.Q, Keys.Up);
                 Assert.InRange(Points[0].Radius, 11f, 12f);
             });
@@ -227,6 +266,31 @@ namespace AvatarsSkate.Tests
                 Chord(Keys.Q, Keys.X);
                 Assert.Equal(extended - 1, TrackSet.customList[2].ExtendedPoints.Count);
                 Assert.Equal(extended - 2, Selected);
+            });
+        }
+
+        // with RB held the left stick moves the target (placed by B in the extended modes); LB + RB, in either
+        // order, reloads the track
+        [Fact]
+        public void RightShoulderMovesTheTargetAndReloadsWithLeftShoulder()
+        {
+            InEditor(() =>
+            {
+                game.Press(Keys.Enter);
+                game.Press(Keys.Space, Keys.LeftShift);
+                game.Press(Keys.LeftShift);
+                Microsoft.Xna.Framework.Vector3 target = Field<Sprite>("target").Position;
+                Microsoft.Xna.Framework.Vector3 point = TrackSet.customList[2].ExtendedPoints[Selected].Position;
+                Hold(30, Keys.E, Keys.Right);
+                Assert.NotEqual(target, Field<Sprite>("target").Position);
+                Assert.Equal(point, TrackSet.customList[2].ExtendedPoints[Selected].Position);
+
+                track shown = Field<track>("Track");
+                Chord(Keys.E, Keys.Q);
+                Assert.NotSame(shown, Field<track>("Track"));
+                shown = Field<track>("Track");
+                Chord(Keys.Q, Keys.E);
+                Assert.NotSame(shown, Field<track>("Track"));
             });
         }
     }

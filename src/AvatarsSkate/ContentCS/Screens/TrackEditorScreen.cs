@@ -81,6 +81,7 @@ namespace Screens
         AvatarWrapper.MultiCustomAnimation mcaTest2;
         Texture2D trackRoad;
         Sprite ground;
+        Sprite groundSprite;
         Sprite boundary;
         Sphere sphere = new Sphere();
         track Track;
@@ -133,13 +134,14 @@ namespace Screens
             CameraChanges();
             ground = mSprites.FindByName("ground");
             trackRoad = new Texture2D(FlatRedBallServices.GraphicsDevice, 1, 1);
+            trackRoad.Dispose();
             trackRoad = FlatRedBallServices.Load<Texture2D>("Content\\roadStripe");
             Track = new track(TrackSet.customList.Count - 1, 5f, TrackDirection.Normal, 1f, false, false, SpriteManager.Camera, ref trackRoad, null, ref mSprites, false, false);
             SpriteManager.AddDrawableBatch(Track);
             if (GameData.Venue == Venue.Fiji)
             {
                 Texture2D groundTex = FlatRedBallServices.Load<Texture2D>("Content\\sand2");
-                Sprite groundSprite = SpriteManager.AddZBufferedSprite(groundTex);
+                groundSprite = SpriteManager.AddZBufferedSprite(groundTex);
                 groundSprite.X = Track.boundsCenter.X;
                 groundSprite.Z = Track.boundsCenter.Z;
                 groundSprite.Y = -0.02f;
@@ -481,7 +483,9 @@ namespace Screens
             bool wasUpdated = false;
             int movement = 0;
 
-            if (InputManager.Xbox360GamePads[(int)GameData.controllingPlayer].ButtonDown(Xbox360GamePad.Button.RightShoulder))
+            if (InputManager.Xbox360GamePads[(int)GameData.controllingPlayer].ButtonDown(Xbox360GamePad.Button.RightShoulder) &&
+                (InputManager.Xbox360GamePads[(int)GameData.controllingPlayer].ButtonPushed(Xbox360GamePad.Button.LeftTrigger) ||
+                InputManager.Xbox360GamePads[(int)GameData.controllingPlayer].ButtonPushed(Xbox360GamePad.Button.RightTrigger)))
             {
                 if (editSelected != TrackEditorSelection.Point && editSelected != TrackEditorSelection.None)
                 {
@@ -763,13 +767,13 @@ namespace Screens
                     splinePoint[pointSelected].ScaleX = newval / 4;
                     splinePoint[pointSelected].ScaleY = newval / 4;
                     TrackSet.customList[Track.number].Points[pointSelected].Radius = newval;
-                    TrackSet.customList[Track.number].CalculateExtendedPoints();
                     if (pointSelected == 0)
                     {
                         TrackSet.customList[Track.number].Points[TrackSet.customList[Track.number].Points.Count - 1].Radius = newval;
                         splinePoint[splinePoint.Count - 1].ScaleX = newval / 4;
                         splinePoint[splinePoint.Count - 1].ScaleY = newval / 4;
                     }
+                    TrackSet.customList[Track.number].CalculateExtendedPoints();
                 }
             }
         }
@@ -1136,6 +1140,7 @@ namespace Screens
             lapDistance = Track.GetTotalDistance();
             SpriteManager.AddDrawableBatch(Track);
             SpriteManager.AddZBufferedSprite(ground);
+            if (groundSprite != null) SpriteManager.AddZBufferedSprite(groundSprite);
             SpriteManager.AddZBufferedSprite(pointer);
             SpriteManager.AddZBufferedSprite(target);
 
