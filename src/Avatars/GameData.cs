@@ -905,7 +905,8 @@ namespace LORDELIO
 
         public static void ResetInfo()
         {
-            Player.Clear();
+            player.Clear();
+            sortedPlayer.Clear();
         }
         #endregion
     }

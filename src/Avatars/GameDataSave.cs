@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Serialization;
 
 namespace LORDELIO
@@ -102,18 +103,18 @@ namespace LORDELIO
                 FundsFactor.ToString() + "," +
                 gameInProgress.ToString() + "," +
                 gameMode + "," +
-                gameTitle + "," +
+                gameTitle.Replace("%", "%25").Replace(",", "%2C") + "," +
                 non_AI_left.ToString() + "," +
                 numPlayers.ToString() + "," +
                 numRounds.ToString() + "," +
-                ScoreForDamageFactor.ToString() + "," +
+                ScoreForDamageFactor.ToString(CultureInfo.InvariantCulture) + "," +
                 ScoreForDirectHit.ToString() + "," +
                 ScoreForKill.ToString() + "," +
                 ScoreForWinningRound.ToString() + "," +
                 shotsLeftInRound.ToString() + "," +
                 shotsPerTurn.ToString() + "," +
                 simultaneous.ToString() + "," +
-                terrainFlatness.ToString() + "," +
+                terrainFlatness.ToString(CultureInfo.InvariantCulture) + "," +
                 terrainRandomness.ToString() + "," +
                 terrainSize.ToString() + "," +
                 volley.ToString();
@@ -124,7 +125,7 @@ namespace LORDELIO
         public static GameDataSave GetFromCSV(string csv)
         {
             string[] split = csv.Split(",".ToCharArray());
-            return new GameDataSave() { curNumPlayers = int.Parse(split[0]), curPlayerTurn = int.Parse(split[1]), curRound = int.Parse(split[2]), curShot = int.Parse(split[3]), curShotsTaken = int.Parse(split[4]), curTankTurn = int.Parse(split[5]), FundsFactor = int.Parse(split[6]), gameInProgress = int.Parse(split[7]), gameMode = split[8], gameTitle = split[9], non_AI_left = int.Parse(split[10]), numPlayers = int.Parse(split[11]), numRounds = int.Parse(split[12]), ScoreForDamageFactor = float.Parse(split[13]), ScoreForDirectHit = int.Parse(split[14]), ScoreForKill = int.Parse(split[15]), ScoreForWinningRound = int.Parse(split[16]), shotsLeftInRound = int.Parse(split[17]), shotsPerTurn = int.Parse(split[18]), simultaneous = int.Parse(split[19]), terrainFlatness = float.Parse(split[20]), terrainRandomness = int.Parse(split[21]), terrainSize = int.Parse(split[22]), volley = int.Parse(split[23]) }; ;
+            return new GameDataSave() { curNumPlayers = int.Parse(split[0]), curPlayerTurn = int.Parse(split[1]), curRound = int.Parse(split[2]), curShot = int.Parse(split[3]), curShotsTaken = int.Parse(split[4]), curTankTurn = int.Parse(split[5]), FundsFactor = int.Parse(split[6]), gameInProgress = int.Parse(split[7]), gameMode = split[8], gameTitle = split[9].Replace("%2C", ",").Replace("%25", "%"), non_AI_left = int.Parse(split[10]), numPlayers = int.Parse(split[11]), numRounds = int.Parse(split[12]), ScoreForDamageFactor = float.Parse(split[13], CultureInfo.InvariantCulture), ScoreForDirectHit = int.Parse(split[14]), ScoreForKill = int.Parse(split[15]), ScoreForWinningRound = int.Parse(split[16]), shotsLeftInRound = int.Parse(split[17]), shotsPerTurn = int.Parse(split[18]), simultaneous = int.Parse(split[19]), terrainFlatness = float.Parse(split[20], CultureInfo.InvariantCulture), terrainRandomness = int.Parse(split[21]), terrainSize = int.Parse(split[22]), volley = int.Parse(split[23]) }; ;
         }
         #endregion ParseFrom
         #endregion egg

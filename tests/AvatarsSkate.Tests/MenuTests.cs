@@ -302,6 +302,15 @@ namespace AvatarsSkate.Tests
             }
         }
 
+        // Saved game data: its CSV form reads back as written, a game title with a comma included.
+        [Fact]
+        public void SavedGameDataReadsBackFromItsCsvForm()
+        {
+            GameDataSave saved = new GameDataSave { gameTitle = "Tom, Dick and Harry", numPlayers = 6 };
+            GameDataSave read = GameDataSave.GetFromCSV(saved.ToCSVString());
+            Assert.Equal((saved.gameTitle, 6, saved.volley), (read.gameTitle, read.numPlayers, read.volley));
+        }
+
         #endregion
     }
 }
