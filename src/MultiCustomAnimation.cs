@@ -131,7 +131,7 @@ namespace AvatarWrapper
             endBlend = false;
             alreadyStartedEndNow = false;
 
-            speedFactor = 1.0;
+            speedFactor = _speedFactor;
             blendCurrent = TimeSpan.Zero;
 
             InfluencedBones = FindInfluencedBones(TopBone, ParentBones);
@@ -154,7 +154,7 @@ namespace AvatarWrapper
             endBlend = false;
             alreadyStartedEndNow = false;
 
-            speedFactor = 1.0;
+            speedFactor = _speedFactor;
             blendCurrent = TimeSpan.Zero;            
 
             isLoopAnimation = LoopAnimation;

@@ -172,7 +172,7 @@ namespace AvatarWrapper
 
         public void RandomUpdateAbility()
         {
-            while (AvailableAttributes > 0)
+            while (AvailableAttributes > 0 && TotalAttributes() < 7 * 99)
             {
                 int r2 = FlatRedBallServices.Random.Next(1, 8);
                 if (ChangeAbility((ABILITY)r2, 1))
@@ -1094,7 +1094,7 @@ namespace AvatarWrapper
 				}
 				else //If primary is not being used, enter secondtary charge/aim mode
 				{
-					if (mcaTest.CurrentPercentage() <= 0.7f && secondary.Velocity.Length() == 0)
+					if (launchingSecondary && mcaTest.CurrentPercentage() <= 0.7f && secondary.Velocity.Length() == 0)
 					{
 						LaunchSecondary(p);
 					}

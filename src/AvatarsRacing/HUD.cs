@@ -49,7 +49,7 @@ namespace LORDELIO
         public void SetCenter(Camera cam, Vector3 center)
         {
             placement.Detach();
-            placement.Position = -Center + center;
+            placement.Position += -Center + center;
             placement.AttachTo(cam);
         }
 

@@ -37,11 +37,11 @@ namespace LORDELIO
             {
                 if (players[i].playerType == PlayerType.AI) continue;
                 IndividualHUD h = new IndividualHUD(hudCamera, i, players[i]);
-                // SetCenter puts the HUD's anchor at (center - Center): the k-th HUD goes to the k-th corner
+                // SetCenter moves the HUD by (center - Center): the k-th HUD's anchor goes from the middle to the k-th corner
                 // (top left, top right, bottom left, bottom right); its box spans -6..18 x -6.5..2.5 units from the anchor
                 Vector3 corner = new Vector3(huds.Count % 2 == 0 ? 7 * scale - hudCamera.OrthogonalWidth / 2 : hudCamera.OrthogonalWidth / 2 - 19 * scale,
                     huds.Count / 2 % 2 == 0 ? hudCamera.OrthogonalHeight / 2 - 3 * scale : 7 * scale - hudCamera.OrthogonalHeight / 2, 0);
-                h.SetCenter(hudCamera, middle + corner + h.Center);
+                h.SetCenter(hudCamera, corner + h.Center);
                 huds.Add(h);
             }
 

@@ -1,7 +1,9 @@
 using System;
+using System.Threading.Tasks;
 using AvatarWrapper;
 using FlatRedBall.Input;
 using LORDELIO;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -78,6 +80,14 @@ namespace AvatarsSkate.Tests
                 Assert.False(avatar.ChangeAbility(ABILITY.Throw, 99 - 23 + 1));
                 Assert.True(avatar.ChangeAbility(ABILITY.Throw, 99 - 23));
                 Assert.Equal(99, avatar.AbilityRating(ABILITY.Throw));
+                // points spent at random with every rating at 99 are kept
+                for (int j = 1; j <= 7; j++)
+                {
+                    avatar.ChangeAbility((ABILITY)j, 99 - avatar.AbilityRating((ABILITY)j));
+                }
+                avatar.AvailableAttributes = 2;
+                Assert.True(Task.Run(avatar.RandomUpdateAbility).Wait(5000), "RandomUpdateAbility did not end");
+                Assert.Equal(2, avatar.AvailableAttributes);
             });
         }
 
@@ -99,6 +109,7 @@ namespace AvatarsSkate.Tests
                     InputManager.Keyboard.SimulatedState = frame < 15 ? new KeyboardState(Keys.C) : new KeyboardState();
                     game.Frames(1);
                     thrower.ThrowingSnowball(0);
+                    thrower.FiringSecondary(0);
                     if (frame == 0)
                     {
                         Assert.Equal(0.33, thrower.MultiAnimationExists(MyAnimations.strThrow).speedFactor);
@@ -110,6 +121,8 @@ namespace AvatarsSkate.Tests
                 Assert.Equal(75, target.health);
                 Assert.Equal((1, 1, 0, 20), (thrower.shots, thrower.hits, thrower.primaryAmmo, thrower.coins));
                 Assert.False(thrower.primary.Visible);
+                // the throw's layer played on after the release launches no rolling ball
+                Assert.Equal(Vector3.Zero, thrower.secondary.Velocity);
                 // both layers play once and end
                 game.Until(() => target.MultiAnimationExists(MyAnimations.strFall) == null && thrower.MultiAnimationExists(MyAnimations.strThrow) == null, 120);
             });
@@ -167,7 +180,7 @@ namespace AvatarsSkate.Tests
         }
 
         [Fact]
-        public void LayersAnswerOnlyWhilePlaying()
+        public void LayersAnswerOnlyWhilePlayingAtTheirSpeed()
         {
             OnSetupScreen(() =>
             {
@@ -182,6 +195,12 @@ namespace AvatarsSkate.Tests
                 Assert.NotNull(avatar.MultiAnimationExists(MyAnimations.strFall));
                 avatar.StopAllMultiAnimationLoopsNow();
                 Assert.Null(avatar.MultiAnimationExists("stand"));
+                // a restart with a speed plays at that speed
+                MultiCustomAnimation fall = new MultiCustomAnimation(MyAnimations.strFall, MyAnimations.SwimFreestyle, AvatarBone.Root, false);
+                fall.Restart(true, AvatarBone.Root, false, 0.5, TimeSpan.Zero);
+                Assert.Equal(0.5, fall.speedFactor);
+                fall.Restart(true, true, 0.25, TimeSpan.Zero);
+                Assert.Equal(0.25, fall.speedFactor);
             });
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using AvatarRace;
 using AvatarWrapper;
 using FlatRedBall;
@@ -286,6 +287,29 @@ namespace AvatarsSkate.Tests
                     Assert.Equal(player.playerType == PlayerType.AI, gem.Enabled);
                     Assert.Equal(player.playerType == PlayerType.AI ? coins : coins + 100, player.avatar.coins);
                 }
+            }
+            finally
+            {
+                Gamer.SignedInGamers.Clear();
+            }
+        }
+
+        // Each human's HUD sits in a corner of the HUD view, the first in the top left; SetCenter moves a HUD so that
+        // its background sits at the point given.
+        [Fact]
+        public void AHudSitsInItsCornerAndMovesWhereSetCenterPutsIt()
+        {
+            try
+            {
+                game.ToPracticeSetup();
+                game.StartRace();
+                IndividualHUD hud = ((List<IndividualHUD>)typeof(HUD).GetField("huds", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[0];
+                Camera camera = (Camera)typeof(HUD).GetField("camera", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                Assert.True(hud.Center.X < camera.Position.X && hud.Center.Y > camera.Position.Y);
+                Vector3 to = hud.Center + new Vector3(3, -2, 0);
+                hud.SetCenter(camera, to);
+                game.Frames(1);
+                Assert.True(Vector3.Distance(to, hud.Center) < .001f);
             }
             finally
             {
