@@ -266,6 +266,7 @@ namespace AvatarWrapper
             AvatarRenderer avatarRenderer = new AvatarRenderer(avatarDescription);
 
             ParentBones = avatarRenderer.ParentBones;
+            avatarRenderer.Dispose();
         }
 
         /// <summary>

@@ -297,6 +297,8 @@ namespace LORDELIO
             sphere = new BoundingSphere();
             type = pUpType;
             Enabled = visible;
+            visual.Visible = visible;
+            visual.Velocity = Vector3.Zero;
             Scale = scale;
         }
 

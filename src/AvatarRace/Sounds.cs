@@ -153,7 +153,7 @@ namespace LORDELIO
         {
             try
             {
-                Sounds[(int)sound].Stop();
+                ((int)sound < 5 ? Sounds[(int)sound] : GameSounds.LevelSounds[(int)sound]).Stop();
             }
             catch
             {
@@ -164,7 +164,7 @@ namespace LORDELIO
         {
             try
             {
-                Sounds[(int)sound].StopAsAuthored();
+                ((int)sound < 5 ? Sounds[(int)sound] : GameSounds.LevelSounds[(int)sound]).StopAsAuthored();
             }
             catch
             {
@@ -175,7 +175,7 @@ namespace LORDELIO
         {
             try
             {
-                Sounds[(int)sound].StopImmediately();
+                ((int)sound < 5 ? Sounds[(int)sound] : GameSounds.LevelSounds[(int)sound]).StopImmediately();
             }
             catch
             {

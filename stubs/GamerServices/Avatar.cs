@@ -49,7 +49,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         }
     }
 
-    public class AvatarRenderer
+    public class AvatarRenderer : IDisposable
     {
         // parent of each bone (Root has -1); every parent is lower than its child.
         // Legs (2, 3, 5, 6, 10, 11, 15, 16) hang from Root, everything else from BackLower (the upper body).
@@ -71,6 +71,10 @@ namespace Microsoft.Xna.Framework.GamerServices
         }
 
         public AvatarRenderer(AvatarDescription description)
+        {
+        }
+
+        public void Dispose()
         {
         }
     }

@@ -142,9 +142,9 @@ namespace Screens
 
             switch (LORDELIO.Competition.RaceInfo[LORDELIO.Competition.curRace].venue)
             {
-                case LORDELIO.Venue.Matterhorn: tex = FlatRedBallServices.Load<Texture2D>(@"Content\Tile2c");
+                case LORDELIO.Venue.Matterhorn: tex.Dispose(); tex = FlatRedBallServices.Load<Texture2D>(@"Content\Tile2c");
                     break;
-                case LORDELIO.Venue.Fiji: tex = FlatRedBallServices.Load<Texture2D>(@"Content\road");
+                case LORDELIO.Venue.Fiji: tex.Dispose(); tex = FlatRedBallServices.Load<Texture2D>(@"Content\road");
                     break;
             }
 
@@ -598,6 +598,7 @@ namespace Screens
             if (AvatarRace.Game1.signedOutAPlayer)
             {
                 ActivityIsOver();
+                return;
             }
 
             if (dialogOpen)
@@ -869,8 +870,8 @@ namespace Screens
                     {
                         if (LORDELIO.GameData.Player[i].playerType != LORDELIO.PlayerType.AI)
                         {
-                            if (InputManager.Xbox360GamePads[(int)LORDELIO.GameData.Player[i].pIndex].ButtonPushed(Xbox360GamePad.Button.RightShoulder) ||
-                                InputManager.Xbox360GamePads[(int)LORDELIO.GameData.Player[i].pIndex].ButtonPushed(Xbox360GamePad.Button.B) &&
+                            if ((InputManager.Xbox360GamePads[(int)LORDELIO.GameData.Player[i].pIndex].ButtonPushed(Xbox360GamePad.Button.RightShoulder) ||
+                                InputManager.Xbox360GamePads[(int)LORDELIO.GameData.Player[i].pIndex].ButtonPushed(Xbox360GamePad.Button.B)) &&
                                 LORDELIO.GameData.Player[i].avatar.booster >= 1)
                             {
                                 LORDELIO.GameData.Player[i].avatar.StartSprintAt = TimeManager.CurrentTime;
@@ -1711,8 +1712,8 @@ namespace Screens
 
                 #region Rotation
                 // make sure the rotations are within the bounds
-                FlatRedBall.Math.MathFunctions.RegulateAngle(LORDELIO.GameData.Player[i].avatar.RotationY);
-                FlatRedBall.Math.MathFunctions.RegulateAngle(LORDELIO.GameData.Player[i].avatar.targetRot.Y);
+                LORDELIO.GameData.Player[i].avatar.RotationY = FlatRedBall.Math.MathFunctions.RegulateAngle(LORDELIO.GameData.Player[i].avatar.RotationY);
+                LORDELIO.GameData.Player[i].avatar.targetRot.Y = FlatRedBall.Math.MathFunctions.RegulateAngle(LORDELIO.GameData.Player[i].avatar.targetRot.Y);
 
                 // and then if they are not the same...
                 if (LORDELIO.GameData.Player[i].avatar.targetRot.Y != LORDELIO.GameData.Player[i].avatar.RotationY && falling == false)
@@ -1755,7 +1756,7 @@ namespace Screens
                         {
                             LORDELIO.GameData.Player[i].avatar.RotationY -= angleChange;
 
-                            FlatRedBall.Math.MathFunctions.RegulateAngle(LORDELIO.GameData.Player[i].avatar.RotationY);
+                            LORDELIO.GameData.Player[i].avatar.RotationY = FlatRedBall.Math.MathFunctions.RegulateAngle(LORDELIO.GameData.Player[i].avatar.RotationY);
                             LORDELIO.GameData.Player[i].avatar.jumpRotated.X += angleChange;
                         }
                     }
@@ -1768,24 +1769,24 @@ namespace Screens
                         {
                             LORDELIO.GameData.Player[i].avatar.RotationY -= ((FlatRedBall.Math.MathFunctions.AngleToAngle(LORDELIO.GameData.Player[i].avatar.targetRot.Y, LORDELIO.GameData.Player[i].avatar.RotationY)) * TimeManager.SecondDifference * (LORDELIO.GameData.Player[i].avatar.Turning * LORDELIO.GameData.Player[i].avatar.curSpeed));
 
-                            FlatRedBall.Math.MathFunctions.RegulateAngle(LORDELIO.GameData.Player[i].avatar.RotationY);
+                            LORDELIO.GameData.Player[i].avatar.RotationY = FlatRedBall.Math.MathFunctions.RegulateAngle(LORDELIO.GameData.Player[i].avatar.RotationY);
                         }
                         else
                         {
                             LORDELIO.GameData.Player[i].avatar.RotationY = LORDELIO.GameData.Player[i].avatar.targetRot.Y;
-                            FlatRedBall.Math.MathFunctions.RegulateAngle(LORDELIO.GameData.Player[i].avatar.RotationY);
+                            LORDELIO.GameData.Player[i].avatar.RotationY = FlatRedBall.Math.MathFunctions.RegulateAngle(LORDELIO.GameData.Player[i].avatar.RotationY);
                         }
                     }
                     // not jumping at all, turning slows down with speed
                     else if (LORDELIO.GameData.Player[i].avatar.curSpeed > 1)
                     {
                         LORDELIO.GameData.Player[i].avatar.RotationY -= ((FlatRedBall.Math.MathFunctions.AngleToAngle(LORDELIO.GameData.Player[i].avatar.targetRot.Y, LORDELIO.GameData.Player[i].avatar.RotationY)) * TimeManager.SecondDifference * (LORDELIO.GameData.Player[i].avatar.Turning * LORDELIO.GameData.Player[i].avatar.Turning / LORDELIO.GameData.Player[i].avatar.curSpeed));
-                        FlatRedBall.Math.MathFunctions.RegulateAngle(LORDELIO.GameData.Player[i].avatar.RotationY);
+                        LORDELIO.GameData.Player[i].avatar.RotationY = FlatRedBall.Math.MathFunctions.RegulateAngle(LORDELIO.GameData.Player[i].avatar.RotationY);
                     }
                     else
                     {
                         LORDELIO.GameData.Player[i].avatar.RotationY -= ((FlatRedBall.Math.MathFunctions.AngleToAngle(LORDELIO.GameData.Player[i].avatar.targetRot.Y, LORDELIO.GameData.Player[i].avatar.RotationY)) * TimeManager.SecondDifference * LORDELIO.GameData.Player[i].avatar.Turning);
-                        FlatRedBall.Math.MathFunctions.RegulateAngle(LORDELIO.GameData.Player[i].avatar.RotationY);
+                        LORDELIO.GameData.Player[i].avatar.RotationY = FlatRedBall.Math.MathFunctions.RegulateAngle(LORDELIO.GameData.Player[i].avatar.RotationY);
                     }
 
                     if (LORDELIO.GameData.Player[i].avatar.aim.Visible)
