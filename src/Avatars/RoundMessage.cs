@@ -28,7 +28,7 @@ namespace LORDELIO
         {
             type = obj.GetType().ToString();
             totPackets = 1;
-            info = obj.ToString().Replace("(", "%").Replace(")", "^");
+            info = obj.ToString().Replace("%", "&#37;").Replace("^", "&#94;").Replace("(", "%").Replace(")", "^");
             packet = 1;
         }
         public void Initialize(string _type, string _info)

@@ -41,6 +41,8 @@ namespace LORDELIO
             string xml = UTF8ByteArrayToString(xmlStream.ToArray());
             if (replaceXmlBrackets)
             {
+                // the text's own brackets become character references, so that only the tags' turn back into < >
+                xml = xml.Replace("(", "&#40;").Replace(")", "&#41;");
                 xml = xml.Replace("<", "(");
                 xml = xml.Replace(">", ")");
             }

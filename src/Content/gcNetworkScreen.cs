@@ -1039,6 +1039,13 @@ namespace Screens
 		public override void Destroy()
 		{
             GameData.console.DeInitialize();
+            ResetCameraToOriginal();
+            if (mSprites.FindByName("highlight") != null)
+            {
+                // the room list's panel and highlight have textures of their own (a client's screen)
+                mSprites.FindByName("roomBackground").Texture.Dispose();
+                mSprites.FindByName("highlight").Texture.Dispose();
+            }
             base.Destroy();
 		}
 	}

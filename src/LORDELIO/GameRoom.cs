@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 
 namespace LORDELIO
 {
@@ -101,16 +102,16 @@ namespace LORDELIO
         {
             string phpString = 
                                     "&roomID=" + roomID +
-                                    "&gameName=" + gameName +
-                                    "&gameMode=" + gameMode +
-                                    "&gameTitle=" + gameTitle + 
-                                    "&gamePass=" + gamePass + 
+                                    "&gameName=" + WebUtility.UrlEncode(gameName) +
+                                    "&gameMode=" + WebUtility.UrlEncode(gameMode) +
+                                    "&gameTitle=" + WebUtility.UrlEncode(gameTitle) + 
+                                    "&gamePass=" + WebUtility.UrlEncode(gamePass) + 
                                     "&players=" + players +
-                                    "&player_names=" + player_names +
+                                    "&player_names=" + WebUtility.UrlEncode(player_names) +
                                     "&observers=" + observers +
-                                    "&observer_names=" + observer_names +
+                                    "&observer_names=" + WebUtility.UrlEncode(observer_names) +
                                     "&gameInProgress=" + gameInProgress +
-                                    "&parameters=" + parameters;
+                                    "&parameters=" + WebUtility.UrlEncode(parameters);
             return phpString;
 
         }

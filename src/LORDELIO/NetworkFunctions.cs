@@ -53,11 +53,11 @@ namespace LORDELIO
         #region Activity
 
         // Each frame: a host opens its room, the others fetch the room list; on entering player setup the host
-        // publishes its settings and players, the others ask the host for a place; then the room's messages are read
-        // (every half second) and applied.
+        // publishes its settings and players, the others ask the host for a place (tried again every half second until
+        // it goes through); then the room's messages are read (every half second) and applied.
         public static void Activity()
         {
-            if (networkStatus != NetworkStatus.Entering_Player_Setup || entered)
+            if (networkStatus != NetworkStatus.Entering_Player_Setup || entered || lastError != "")
             {
                 if (TimeManager.CurrentTime < nextTry)
                 {
@@ -94,7 +94,6 @@ namespace LORDELIO
                     case NetworkStatus.Entering_Player_Setup:
                         if (!entered)
                         {
-                            entered = true;
                             if (GameData.gameType == GameType.Host_Network)
                             {
                                 UpdateGameRoom(GameData.gameInProgress, false);
@@ -110,6 +109,7 @@ namespace LORDELIO
                                 }
                                 SendMessage(XmlFunctions.base64Encode(new JoinRequest(curUserName, GameData.gamePass, "Join").ToString()));
                             }
+                            entered = true;
                             break;
                         }
                         ReadMessages();

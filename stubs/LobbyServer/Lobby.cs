@@ -1,6 +1,6 @@
 // Stand-in for the game's lobby server (the real one can't be had): a small HTTP program that keeps rooms and each
 // room's messages in memory and answers LORDELIO.NetworkFunctions. A request is "?action=..." with a body of the
-// records' query parts ("&name=value", as their ToPhpString writes them, not URL-encoded); the answers are the XML
+// records' query parts ("&name=value", as their ToPhpString writes them, the values URL-encoded); the answers are the XML
 // of the records (GameRoom, GameRoomTable, MessageRecord, MessageQue) as XmlSerializer reads them.
 //   dotnet run --project stubs/LobbyServer [http://localhost:8080/]
 using System;
@@ -64,9 +64,9 @@ namespace LobbyServer
         void Answer(HttpListenerContext context)
         {
             string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-            // the query parts in order; a value runs to the next '&' and may hold '=' (base64)
+            // the query parts in order; a value runs to the next '&' and may hold '=' (base64), and is URL-decoded
             List<(string name, string value)> fields = body.Split('&', StringSplitOptions.RemoveEmptyEntries)
-                .Select(part => (part.Split('=')[0], part.Contains('=') ? part.Substring(part.IndexOf('=') + 1) : "")).ToList();
+                .Select(part => (part.Split('=')[0], part.Contains('=') ? WebUtility.UrlDecode(part.Substring(part.IndexOf('=') + 1)) : "")).ToList();
             string Field(string name) => fields.FirstOrDefault(f => f.name == name).value ?? "";
             int.TryParse(Field("roomID"), out int roomID);
             XElement reply = null;

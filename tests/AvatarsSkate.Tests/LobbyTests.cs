@@ -103,6 +103,22 @@ namespace AvatarsSkate.Tests
             return NetworkFunctions.GetServerRoomID;
         }
 
+        // a room published as another host does, found and chosen on a joiner's lobby screen
+        GameRoom ChooseRoom(string gameTitle, string gamePass, string parameters)
+        {
+            GameRoom room = new GameRoom { gameName = NetworkFunctions.GameName, gameMode = "Single Shot", gameTitle = gameTitle, gamePass = gamePass,
+                players = 4, player_names = "Host,Ann,Bob,Cy", observer_names = "", parameters = parameters };
+            room = Read<GameRoom>("publish", room.ToPhpString());
+            ToLobby(2);
+            game.Until(() => game.Text("lineRoomID0") == room.roomID.ToString());
+            Assert.Equal(gameTitle, game.Text("lineGameTitle0"));
+            game.Press(Keys.Down);
+            game.Press(Keys.Down);
+            game.Press(Keys.Enter);
+            game.Press(Keys.Enter);
+            return room;
+        }
+
         string Screen
         {
             get { return game.Current.GetType().Name; }
@@ -145,16 +161,7 @@ namespace AvatarsSkate.Tests
         [Fact]
         public void JoinerChoosesARoomWithItsPasswordAndLoadsWhenTheHostStarts()
         {
-            GameRoom room = new GameRoom { gameName = NetworkFunctions.GameName, gameMode = "Single Shot", gameTitle = "Race", gamePass = "WW3x",
-                players = 4, player_names = "Host,Ann,Bob,Cy", observer_names = "", parameters = "" };
-            room = Read<GameRoom>("publish", room.ToPhpString());
-            ToLobby(2);
-            game.Until(() => game.Text("lineRoomID0") == room.roomID.ToString());
-            Assert.Equal("Race", game.Text("lineGameTitle0"));
-            game.Press(Keys.Down);
-            game.Press(Keys.Down);
-            game.Press(Keys.Enter);
-            game.Press(Keys.Enter);
+            GameRoom room = ChooseRoom("Race", "WW3x", "");
             Assert.Equal("Incorrect Password", game.Text("Play"));
             game.Press(Keys.Down);
             game.Press(Keys.X);
@@ -216,7 +223,8 @@ namespace AvatarsSkate.Tests
             Assert.Equal(first, GameData.Player[0].color);
         }
 
-        // With no server the lobby shows why and tries again until one answers
+        // With no server the lobby shows why and tries again until one answers, also the host's room on entering
+        // player setup
         [Fact]
         public void WithNoServerTheLobbySaysWhyAndTriesAgain()
         {
@@ -228,6 +236,25 @@ namespace AvatarsSkate.Tests
             lobby = new Lobby(address);
             lobby.Start();
             game.Until(() => game.Text("Play") == "Enter Room " + NetworkFunctions.GetServerRoomID, 60);
+
+            lobby.Stop();
+            game.Press(Keys.Enter);
+            Assert.Equal("gcSetupScreen", Screen);
+            lobby = new Lobby(address);
+            lobby.Start();
+            game.Until(() => Rooms.Count == 1, 60);
+        }
+
+        // A room's title keeps its '&', and its parameters and the host's messages their brackets
+        [Fact]
+        public void JoinerReadsTitlesAndNamesWithAmpersandsAndBrackets()
+        {
+            GameRoom room = ChooseRoom("Fish&Chips", GameData.gamePass,
+                XmlFunctions.base64Encode(XmlFunctions.XmlSerialize(new GameDataSave(true) { gameTitle = "Fish (to go)" }, null, true)));
+            game.Press(Keys.Enter);
+            Assert.Equal("gcSetupScreen", Screen);
+            Send(room.roomID, "Host", new Players(GameData.GameColors[1]) { playerID = 102, Name = "Ann (2)", playerType = PlayerType.Multiplayer });
+            game.Until(() => game.Text("Player2") == "Ann (2)", 60);
         }
 
         // Escape on the host's lobby screen closes its room on the server

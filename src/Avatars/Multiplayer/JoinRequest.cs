@@ -1,3 +1,4 @@
+using System.Net;
 using System.Xml.Serialization;
 
 namespace LORDELIO
@@ -19,7 +20,7 @@ namespace LORDELIO
         #region To***
         public string ToPhpString()
         {
-            return "&sender=" + sender + "&gamePass=" + gamePass + "&action=" + action;
+            return "&sender=" + WebUtility.UrlEncode(sender) + "&gamePass=" + WebUtility.UrlEncode(gamePass) + "&action=" + WebUtility.UrlEncode(action);
         }
         public override string ToString()
         {

@@ -1,3 +1,4 @@
+using System.Net;
 using System.Xml.Serialization;
 
 namespace LORDELIO
@@ -18,7 +19,7 @@ namespace LORDELIO
         }
         #region To****
         public string ToPhpString(){
-            return "&seqID=" + seqID + "&sender=" + sender + "&message=" + message;
+            return "&seqID=" + seqID + "&sender=" + WebUtility.UrlEncode(sender) + "&message=" + WebUtility.UrlEncode(message);
         }
         public override string ToString()
         {
