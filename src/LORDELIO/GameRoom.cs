@@ -94,7 +94,7 @@ namespace LORDELIO
             observers = 0;
             observer_names = "";
             gameStarted = System.DateTime.Now.ToString();
-            GameDataSave gameDataSave = (GameDataSave)new GameDataSave(true);
+            GameDataSave gameDataSave = new GameDataSave(true);
             parameters = XmlFunctions.base64Encode(XmlFunctions.XmlSerialize(gameDataSave, null, true));
         }
 
