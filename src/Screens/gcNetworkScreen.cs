@@ -429,7 +429,7 @@ namespace Screens
             FlatRedBall.SpriteManager.Camera.RelativeRotationYVelocity = 0;
             FlatRedBall.SpriteManager.Camera.RelativeRotationZVelocity = 0;
 
-            FlatRedBall.SpriteManager.Camera.FieldOfView = 3.1415926535897931f / 4f;
+            FlatRedBall.SpriteManager.Camera.FieldOfView = MathHelper.PiOver4;
             FlatRedBall.SpriteManager.Camera.Orthogonal = false;
 
             FlatRedBall.SpriteManager.Camera.UsePixelCoordinates(false);
