@@ -110,9 +110,9 @@ namespace LORDELIO
             teamColor.ScaleY = 4.5f * HUD.scale;
             teamColor.Position = new Vector3(6, -1.5f, 0) * HUD.scale;
             teamColor.ColorOperation = ColorOperation.Modulate;
-            teamColor.Red = (float)player.color.R;
-            teamColor.Green = (float)player.color.G;
-            teamColor.Blue = (float)player.color.B;
+            teamColor.Red = player.color.R;
+            teamColor.Green = player.color.G;
+            teamColor.Blue = player.color.B;
             teamColor.Alpha = .5f;
             teamColor.AttachTo(placement);
 
@@ -141,9 +141,9 @@ namespace LORDELIO
             {
                 gamerPic = SpriteManager.AddSprite(HUD.bar, cam.Layer);
                 gamerPic.ColorOperation = ColorOperation.Modulate;
-                gamerPic.Red = (float)player.color.R;
-                gamerPic.Blue = (float)player.color.B;
-                gamerPic.Green = (float)player.color.G;
+                gamerPic.Red = player.color.R;
+                gamerPic.Blue = player.color.B;
+                gamerPic.Green = player.color.G;
             }
             gamerPic.Position = new Vector3(-2.5f, 0.0f, 0) * HUD.scale;
             gamerPic.ScaleX = HUD.scale * 2f;
