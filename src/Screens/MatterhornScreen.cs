@@ -171,8 +171,8 @@ namespace Screens
                 background.X = LORDELIO.Race.Track.boundsCenter.X;
                 background.Z = LORDELIO.Race.Track.boundsCenter.Z;
                 background.Y = -0.02f;
-                background.ScaleX = (float)LORDELIO.Race.Track.boundsRadius * 1.33f;
-                background.ScaleY = (float)LORDELIO.Race.Track.boundsRadius * 1.33f;
+                background.ScaleX = LORDELIO.Race.Track.boundsRadius * 1.33f;
+                background.ScaleY = LORDELIO.Race.Track.boundsRadius * 1.33f;
                 background.RotationX = MathHelper.PiOver2;
                 SpriteManager.Camera.BackgroundColor = Color.Tan;
                 SpriteManager.Camera.BackgroundColor.A = 0;
@@ -195,7 +195,7 @@ namespace Screens
 
                 for (int p = places.Count - 1; p >= 0; p--)
                 {
-                    if (LORDELIO.GameData.Player[i].Score <= LORDELIO.GameData.Player[(int)places[p]].Score)
+                    if (LORDELIO.GameData.Player[i].Score <= LORDELIO.GameData.Player[places[p]].Score)
                     {
                         places.Insert(p + 1, i);
 
@@ -217,7 +217,7 @@ namespace Screens
 
                 for (int p = 0; p < places.Count; p++)
                 {
-                    if (i == (int)places[p])
+                    if (i == places[p])
                     {
                         score = p;
                     }
@@ -537,7 +537,7 @@ namespace Screens
         private void SetupCheckPoints()
         {
             // half way point
-            int half = LORDELIO.Race.Track.GetStartNumber + (int)(LORDELIO.Race.Track.collideCount / 2);
+            int half = LORDELIO.Race.Track.GetStartNumber + LORDELIO.Race.Track.collideCount / 2;
             if (half >= LORDELIO.Race.Track.collideCount)
             {
                 half -= LORDELIO.Race.Track.collideCount;
@@ -1102,7 +1102,7 @@ namespace Screens
                     }
 
                     // rotate about the Y axis by the angle we want to turn toward
-                    angleToTurnOf = (float)((float)-MathHelper.PiOver2 + InputManager.Xbox360GamePads[(int)LORDELIO.GameData.Player[i].pIndex].LeftStick.Angle);
+                    angleToTurnOf = (float)(-MathHelper.PiOver2 + InputManager.Xbox360GamePads[(int)LORDELIO.GameData.Player[i].pIndex].LeftStick.Angle);
                 }
                 else
                 {
@@ -2624,7 +2624,7 @@ namespace Screens
                 {
 
                     float rotationDifference = Math.Abs(FlatRedBall.Math.MathFunctions.AngleToAngle(FlatRedBall.Math.MathFunctions.RegulateAngle(LORDELIO.GameData.Player[p].avatar.RotationY), FlatRedBall.Math.MathFunctions.RegulateAngle(LORDELIO.GameData.Player[p].avatar.startJumpRotation.Y)));
-                    if (rotationDifference < (float)MathHelper.Pi / 12 + ((int)LORDELIO.GameData.Player[p].ranking * (float)MathHelper.Pi / 90))
+                    if (rotationDifference < MathHelper.Pi / 12 + ((int)LORDELIO.GameData.Player[p].ranking * MathHelper.Pi / 90))
                     {
                         LORDELIO.GameData.Player[p].avatar.twirls += times;
                         LORDELIO.GameData.Player[p].avatar.jumpDirection = 5 * times;
@@ -2647,7 +2647,7 @@ namespace Screens
                             }
                         }
                     }
-                    else if (rotationDifference < (float)MathHelper.Pi / 6 + ((int)LORDELIO.GameData.Player[p].ranking * (float)MathHelper.Pi / 45))
+                    else if (rotationDifference < MathHelper.Pi / 6 + ((int)LORDELIO.GameData.Player[p].ranking * MathHelper.Pi / 45))
                     {
                         LORDELIO.GameData.Player[p].avatar.jumpDirection = 3 * times;
                         LORDELIO.GameData.Player[p].avatar.twirls += times;
@@ -2670,7 +2670,7 @@ namespace Screens
                             }
                         }
                     }
-                    else if (rotationDifference < (float)MathHelper.PiOver4 + ((int)LORDELIO.GameData.Player[p].ranking * (float)MathHelper.Pi / 30))
+                    else if (rotationDifference < MathHelper.PiOver4 + ((int)LORDELIO.GameData.Player[p].ranking * MathHelper.Pi / 30))
                     {
                         LORDELIO.GameData.Player[p].avatar.jumpDirection = 2 * times;
                         LORDELIO.GameData.Player[p].avatar.twirls += times;
