@@ -1464,8 +1464,7 @@ namespace Screens
                     }
                     else // regular movement
                     {
-                        Matrix m = LORDELIO.GameData.Player[i].avatar.World;
-                        toMove = Vector3.Normalize(m.Forward) * LORDELIO.GameData.Player[i].avatar.curSpeed * TimeManager.SecondDifference;
+                        toMove = Vector3.Normalize(LORDELIO.GameData.Player[i].avatar.World.Forward) * LORDELIO.GameData.Player[i].avatar.curSpeed * TimeManager.SecondDifference;
                     }
 
                     LORDELIO.GameData.Player[i].avatar.heading = toMove;
@@ -2002,8 +2001,7 @@ namespace Screens
                                     switch (pos)
                                     {
                                         case 0:
-                                            Matrix fwrd = (FlatRedBall.SpriteManager.Camera.RotationMatrix);
-                                            direction = fwrd.Forward;
+                                            direction = FlatRedBall.SpriteManager.Camera.RotationMatrix.Forward;
                                             direction.Y = 0;
                                             direction.Normalize();
 
@@ -2011,24 +2009,21 @@ namespace Screens
                                             break;
 
                                         case 1:
-                                            Matrix bckwrd = (FlatRedBall.SpriteManager.Camera.RotationMatrix);
-                                            direction = bckwrd.Backward;
+                                            direction = FlatRedBall.SpriteManager.Camera.RotationMatrix.Backward;
                                             direction.Y = 0;
                                             direction.Normalize();
                                             tempSphere.Center = tempSphere.Center + (direction * tempSphere.Radius * 4);
                                             break;
 
                                         case 2:
-                                            Matrix lft = (FlatRedBall.SpriteManager.Camera.RotationMatrix);
-                                            direction = lft.Right;
+                                            direction = FlatRedBall.SpriteManager.Camera.RotationMatrix.Right;
                                             direction.Y = 0;
                                             direction.Normalize();
                                             tempSphere.Center = tempSphere.Center + (direction * tempSphere.Radius * 4);
                                             break;
 
                                         case 3:
-                                            Matrix rght = (FlatRedBall.SpriteManager.Camera.RotationMatrix);
-                                            direction = rght.Left;
+                                            direction = FlatRedBall.SpriteManager.Camera.RotationMatrix.Left;
                                             direction.Y = 0;
                                             direction.Normalize();
                                             tempSphere.Center = tempSphere.Center + (direction * tempSphere.Radius * 4);
