@@ -2352,13 +2352,13 @@ namespace Screens
             }
             float playerSpeed = Vector3.Distance(Vector3.Zero, lastMovement) / TimeManager.SecondDifference;
             // correct for the time between crossing the line and this frame
-            float distPer12511 = (distPast / playerSpeed);
+            float secondsPastLine = (distPast / playerSpeed);
 
             double finishTimeOfBestLap = 999999;
-            double totalCurBestFinishTime = 0;
+            double earlierLapsTime = 0;
             for (int i = 0; i < LORDELIO.GameData.Player[p].avatar.lapFinishedTime.Count; i++)
             {
-                totalCurBestFinishTime += LORDELIO.GameData.Player[p].avatar.lapFinishedTime[i];
+                earlierLapsTime += LORDELIO.GameData.Player[p].avatar.lapFinishedTime[i];
 
                 if (LORDELIO.GameData.Player[p].avatar.lapFinishedTime[i] < finishTimeOfBestLap)
                 {
@@ -2366,7 +2366,7 @@ namespace Screens
                 }
             }
 
-            double thisLapFinishTimeCurrent = Math.Round((TimeManager.CurrentTime + distPer12511) - LORDELIO.Race.raceStart - totalCurBestFinishTime, 2);
+            double thisLapFinishTimeCurrent = Math.Round((TimeManager.CurrentTime + secondsPastLine) - LORDELIO.Race.raceStart - earlierLapsTime, 2);
             LORDELIO.GameData.Player[p].avatar.lapFinishedTime.Add(thisLapFinishTimeCurrent);
 
             //for multiple laps...
@@ -2379,7 +2379,7 @@ namespace Screens
             {
                 // get the value from all the lap times added together
                 LORDELIO.GameData.Player[p].avatar.finished = true;
-                LORDELIO.GameData.Player[p].avatar.finishedTime = totalCurBestFinishTime + thisLapFinishTimeCurrent;
+                LORDELIO.GameData.Player[p].avatar.finishedTime = earlierLapsTime + thisLapFinishTimeCurrent;
 
                 if (thisLapFinishTimeCurrent < finishTimeOfBestLap && LORDELIO.GameData.Player[p].avatar.curLap > 2)
                 {
