@@ -191,7 +191,7 @@ namespace Screens
 
             for (i = 1; i < LORDELIO.GameData.Player.Count; i++)
             {
-                bool notes = false;
+                bool inserted = false;
 
                 for (int p = places.Count - 1; p >= 0; p--)
                 {
@@ -199,13 +199,13 @@ namespace Screens
                     {
                         places.Insert(p + 1, i);
 
-                        notes = true;
+                        inserted = true;
 
                         p = 0;
                     }
                 }
 
-                if (!notes)
+                if (!inserted)
                 {
                     places.Insert(0, i);
                 }
