@@ -902,23 +902,23 @@ namespace Screens
                         {
                             if (!LORDELIO.GameData.Player[i].avatar.isSprinting) //Now we just set that you can sprint or not depending on the controller input
                             {
-                                bool holdingBackBuy = false;
+                                bool sprintButtonHeld = false;
 
                                 if (LORDELIO.GameData.Player[i].playerType != LORDELIO.PlayerType.AI)
                                 {
                                     if (InputManager.Xbox360GamePads[(int)LORDELIO.GameData.Player[i].pIndex].ButtonDown(Xbox360GamePad.Button.RightShoulder) ||
                                         InputManager.Xbox360GamePads[(int)LORDELIO.GameData.Player[i].pIndex].ButtonDown(Xbox360GamePad.Button.B))
                                     {
-                                        holdingBackBuy = true;
+                                        sprintButtonHeld = true;
                                     }
                                 }
                                 else
                                 {
                                     //AI not handled here
-                                    holdingBackBuy = false;
+                                    sprintButtonHeld = false;
                                 }
 
-                                if (holdingBackBuy)
+                                if (sprintButtonHeld)
                                 {
                                     endurance = true;
 
