@@ -2609,13 +2609,13 @@ namespace Screens
                 int times = (int)Math.Round(Math.Abs(LORDELIO.GameData.Player[p].avatar.jumpRotated.X) / (2 * Math.PI));
 
                 int lastPos = LORDELIO.GameData.Player[p].avatar.lastTrackPos;
-                int alsoReturns = LORDELIO.Race.Track.IsInBounds(LORDELIO.GameData.Player[p].avatar.Position, Vector3.Zero, ref LORDELIO.GameData.Player[p].avatar.lastTrackPos, .05f);
+                int inBoundsResult = LORDELIO.Race.Track.IsInBounds(LORDELIO.GameData.Player[p].avatar.Position, Vector3.Zero, ref LORDELIO.GameData.Player[p].avatar.lastTrackPos, .05f);
                 if (LORDELIO.GameData.Player[p].avatar.lastTrackPos < 0)
                 {
                     LORDELIO.GameData.Player[p].avatar.lastTrackPos = lastPos;
                 }
 
-                if (!fell && alsoReturns > 0)
+                if (!fell && inBoundsResult > 0)
                 {
 
                     float rotationDifference = Math.Abs(FlatRedBall.Math.MathFunctions.AngleToAngle(FlatRedBall.Math.MathFunctions.RegulateAngle(LORDELIO.GameData.Player[p].avatar.RotationY), FlatRedBall.Math.MathFunctions.RegulateAngle(LORDELIO.GameData.Player[p].avatar.startJumpRotation.Y)));
