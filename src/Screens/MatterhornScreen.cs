@@ -2244,11 +2244,11 @@ namespace Screens
             }
             if (!LORDELIO.Race.startedRace) length = 0;
 
-            double sprintDuration = 1;
+            double remainingTimeFactor = 1;
 
             if (abandonedRace)
             {
-                sprintDuration = 3;
+                remainingTimeFactor = 3;
             }
 
             for (int i = 0; i < LORDELIO.GameData.Player.Count; i++)
@@ -2261,7 +2261,7 @@ namespace Screens
                 }
                 else if (LORDELIO.GameData.Player[i].avatar.distanceToGo > 0)
                 {
-                    LORDELIO.GameData.Player[i].RaceTime = (length + (LORDELIO.GameData.Player[i].avatar.distanceToGo / AvatarWrapper.MyAvatar.MAX_MAXSPEED) * sprintDuration);
+                    LORDELIO.GameData.Player[i].RaceTime = (length + (LORDELIO.GameData.Player[i].avatar.distanceToGo / AvatarWrapper.MyAvatar.MAX_MAXSPEED) * remainingTimeFactor);
                 }
                 else
                 {
