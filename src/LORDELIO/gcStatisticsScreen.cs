@@ -81,15 +81,15 @@ namespace Screens
             this.mTexts.FindByName("lblFunds").DisplayText = "PowerUps";
             #endregion
 
-            int temp_start = 0;
+            int powerUpsCollected = 0;
 
             this.mTexts.FindByName("Player1").DisplayText = LORDELIO.GameData.Player[0].Name;
             
             if (LORDELIO.GameData.gameType == LORDELIO.GameType.Host_Network || LORDELIO.GameData.gameType == LORDELIO.GameType.Local)
             {
-                temp_start = LORDELIO.GameData.Player[0].avatar.boosterCollected + LORDELIO.GameData.Player[0].avatar.primaryCollected + LORDELIO.GameData.Player[0].avatar.secondaryCollected;
+                powerUpsCollected = LORDELIO.GameData.Player[0].avatar.boosterCollected + LORDELIO.GameData.Player[0].avatar.primaryCollected + LORDELIO.GameData.Player[0].avatar.secondaryCollected;
                 this.mTexts.FindByName("Score1").DisplayText = LORDELIO.GameData.Player[0].Score.ToString();
-                this.mTexts.FindByName("Funds1").DisplayText = temp_start.ToString();
+                this.mTexts.FindByName("Funds1").DisplayText = powerUpsCollected.ToString();
                 this.mTexts.FindByName("Destroyed1").DisplayText = LORDELIO.GameData.Player[0].avatar.score.ToString();
             }
             else
@@ -152,8 +152,8 @@ namespace Screens
                 temp.Blue = LORDELIO.GameData.Player[aa].color.B;
                 if (LORDELIO.GameData.gameType == LORDELIO.GameType.Host_Network || LORDELIO.GameData.gameType == LORDELIO.GameType.Local)
                 {
-                    temp_start = LORDELIO.GameData.Player[aa].avatar.boosterCollected + LORDELIO.GameData.Player[aa].avatar.primaryCollected + LORDELIO.GameData.Player[aa].avatar.secondaryCollected;
-                    temp.DisplayText = temp_start.ToString();
+                    powerUpsCollected = LORDELIO.GameData.Player[aa].avatar.boosterCollected + LORDELIO.GameData.Player[aa].avatar.primaryCollected + LORDELIO.GameData.Player[aa].avatar.secondaryCollected;
+                    temp.DisplayText = powerUpsCollected.ToString();
                 }
                 else
                 {
