@@ -171,8 +171,8 @@ namespace Screens
                 background.X = LORDELIO.Race.Track.boundsCenter.X;
                 background.Z = LORDELIO.Race.Track.boundsCenter.Z;
                 background.Y = -0.02f;
-                background.ScaleX = (float)LORDELIO.Race.Track.boundsRadius * 1.33f;
-                background.ScaleY = (float)LORDELIO.Race.Track.boundsRadius * 1.33f;
+                background.ScaleX = LORDELIO.Race.Track.boundsRadius * 1.33f;
+                background.ScaleY = LORDELIO.Race.Track.boundsRadius * 1.33f;
                 background.RotationX = MathHelper.PiOver2;
                 SpriteManager.Camera.BackgroundColor = Color.Tan;
                 SpriteManager.Camera.BackgroundColor.A = 0;
@@ -191,21 +191,21 @@ namespace Screens
 
             for (i = 1; i < LORDELIO.GameData.Player.Count; i++)
             {
-                bool notes = false;
+                bool inserted = false;
 
                 for (int p = places.Count - 1; p >= 0; p--)
                 {
-                    if (LORDELIO.GameData.Player[i].Score <= LORDELIO.GameData.Player[(int)places[p]].Score)
+                    if (LORDELIO.GameData.Player[i].Score <= LORDELIO.GameData.Player[places[p]].Score)
                     {
                         places.Insert(p + 1, i);
 
-                        notes = true;
+                        inserted = true;
 
                         p = 0;
                     }
                 }
 
-                if (!notes)
+                if (!inserted)
                 {
                     places.Insert(0, i);
                 }
@@ -217,7 +217,7 @@ namespace Screens
 
                 for (int p = 0; p < places.Count; p++)
                 {
-                    if (i == (int)places[p])
+                    if (i == places[p])
                     {
                         score = p;
                     }
@@ -537,7 +537,7 @@ namespace Screens
         private void SetupCheckPoints()
         {
             // half way point
-            int half = LORDELIO.Race.Track.GetStartNumber + (int)(LORDELIO.Race.Track.collideCount / 2);
+            int half = LORDELIO.Race.Track.GetStartNumber + LORDELIO.Race.Track.collideCount / 2;
             if (half >= LORDELIO.Race.Track.collideCount)
             {
                 half -= LORDELIO.Race.Track.collideCount;
@@ -902,23 +902,23 @@ namespace Screens
                         {
                             if (!LORDELIO.GameData.Player[i].avatar.isSprinting) //Now we just set that you can sprint or not depending on the controller input
                             {
-                                bool holdingBackBuy = false;
+                                bool sprintButtonHeld = false;
 
                                 if (LORDELIO.GameData.Player[i].playerType != LORDELIO.PlayerType.AI)
                                 {
                                     if (InputManager.Xbox360GamePads[(int)LORDELIO.GameData.Player[i].pIndex].ButtonDown(Xbox360GamePad.Button.RightShoulder) ||
                                         InputManager.Xbox360GamePads[(int)LORDELIO.GameData.Player[i].pIndex].ButtonDown(Xbox360GamePad.Button.B))
                                     {
-                                        holdingBackBuy = true;
+                                        sprintButtonHeld = true;
                                     }
                                 }
                                 else
                                 {
                                     //AI not handled here
-                                    holdingBackBuy = false;
+                                    sprintButtonHeld = false;
                                 }
 
-                                if (holdingBackBuy)
+                                if (sprintButtonHeld)
                                 {
                                     endurance = true;
 
@@ -1102,7 +1102,7 @@ namespace Screens
                     }
 
                     // rotate about the Y axis by the angle we want to turn toward
-                    angleToTurnOf = (float)((float)-MathHelper.PiOver2 + InputManager.Xbox360GamePads[(int)LORDELIO.GameData.Player[i].pIndex].LeftStick.Angle);
+                    angleToTurnOf = (float)(-MathHelper.PiOver2 + InputManager.Xbox360GamePads[(int)LORDELIO.GameData.Player[i].pIndex].LeftStick.Angle);
                 }
                 else
                 {
@@ -1464,8 +1464,7 @@ namespace Screens
                     }
                     else // regular movement
                     {
-                        Matrix m = LORDELIO.GameData.Player[i].avatar.World;
-                        toMove = Vector3.Normalize(m.Forward) * LORDELIO.GameData.Player[i].avatar.curSpeed * TimeManager.SecondDifference;
+                        toMove = Vector3.Normalize(LORDELIO.GameData.Player[i].avatar.World.Forward) * LORDELIO.GameData.Player[i].avatar.curSpeed * TimeManager.SecondDifference;
                     }
 
                     LORDELIO.GameData.Player[i].avatar.heading = toMove;
@@ -2002,8 +2001,7 @@ namespace Screens
                                     switch (pos)
                                     {
                                         case 0:
-                                            Matrix fwrd = (FlatRedBall.SpriteManager.Camera.RotationMatrix);
-                                            direction = fwrd.Forward;
+                                            direction = FlatRedBall.SpriteManager.Camera.RotationMatrix.Forward;
                                             direction.Y = 0;
                                             direction.Normalize();
 
@@ -2011,24 +2009,21 @@ namespace Screens
                                             break;
 
                                         case 1:
-                                            Matrix bckwrd = (FlatRedBall.SpriteManager.Camera.RotationMatrix);
-                                            direction = bckwrd.Backward;
+                                            direction = FlatRedBall.SpriteManager.Camera.RotationMatrix.Backward;
                                             direction.Y = 0;
                                             direction.Normalize();
                                             tempSphere.Center = tempSphere.Center + (direction * tempSphere.Radius * 4);
                                             break;
 
                                         case 2:
-                                            Matrix lft = (FlatRedBall.SpriteManager.Camera.RotationMatrix);
-                                            direction = lft.Right;
+                                            direction = FlatRedBall.SpriteManager.Camera.RotationMatrix.Right;
                                             direction.Y = 0;
                                             direction.Normalize();
                                             tempSphere.Center = tempSphere.Center + (direction * tempSphere.Radius * 4);
                                             break;
 
                                         case 3:
-                                            Matrix rght = (FlatRedBall.SpriteManager.Camera.RotationMatrix);
-                                            direction = rght.Left;
+                                            direction = FlatRedBall.SpriteManager.Camera.RotationMatrix.Left;
                                             direction.Y = 0;
                                             direction.Normalize();
                                             tempSphere.Center = tempSphere.Center + (direction * tempSphere.Radius * 4);
@@ -2249,11 +2244,11 @@ namespace Screens
             }
             if (!LORDELIO.Race.startedRace) length = 0;
 
-            double sprintDuration = 1;
+            double remainingTimeFactor = 1;
 
             if (abandonedRace)
             {
-                sprintDuration = 3;
+                remainingTimeFactor = 3;
             }
 
             for (int i = 0; i < LORDELIO.GameData.Player.Count; i++)
@@ -2266,7 +2261,7 @@ namespace Screens
                 }
                 else if (LORDELIO.GameData.Player[i].avatar.distanceToGo > 0)
                 {
-                    LORDELIO.GameData.Player[i].RaceTime = (length + (LORDELIO.GameData.Player[i].avatar.distanceToGo / AvatarWrapper.MyAvatar.MAX_MAXSPEED) * sprintDuration);
+                    LORDELIO.GameData.Player[i].RaceTime = (length + (LORDELIO.GameData.Player[i].avatar.distanceToGo / AvatarWrapper.MyAvatar.MAX_MAXSPEED) * remainingTimeFactor);
                 }
                 else
                 {
@@ -2357,13 +2352,13 @@ namespace Screens
             }
             float playerSpeed = Vector3.Distance(Vector3.Zero, lastMovement) / TimeManager.SecondDifference;
             // correct for the time between crossing the line and this frame
-            float distPer12511 = (distPast / playerSpeed);
+            float secondsPastLine = (distPast / playerSpeed);
 
             double finishTimeOfBestLap = 999999;
-            double totalCurBestFinishTime = 0;
+            double earlierLapsTime = 0;
             for (int i = 0; i < LORDELIO.GameData.Player[p].avatar.lapFinishedTime.Count; i++)
             {
-                totalCurBestFinishTime += LORDELIO.GameData.Player[p].avatar.lapFinishedTime[i];
+                earlierLapsTime += LORDELIO.GameData.Player[p].avatar.lapFinishedTime[i];
 
                 if (LORDELIO.GameData.Player[p].avatar.lapFinishedTime[i] < finishTimeOfBestLap)
                 {
@@ -2371,7 +2366,7 @@ namespace Screens
                 }
             }
 
-            double thisLapFinishTimeCurrent = Math.Round((TimeManager.CurrentTime + distPer12511) - LORDELIO.Race.raceStart - totalCurBestFinishTime, 2);
+            double thisLapFinishTimeCurrent = Math.Round((TimeManager.CurrentTime + secondsPastLine) - LORDELIO.Race.raceStart - earlierLapsTime, 2);
             LORDELIO.GameData.Player[p].avatar.lapFinishedTime.Add(thisLapFinishTimeCurrent);
 
             //for multiple laps...
@@ -2384,7 +2379,7 @@ namespace Screens
             {
                 // get the value from all the lap times added together
                 LORDELIO.GameData.Player[p].avatar.finished = true;
-                LORDELIO.GameData.Player[p].avatar.finishedTime = totalCurBestFinishTime + thisLapFinishTimeCurrent;
+                LORDELIO.GameData.Player[p].avatar.finishedTime = earlierLapsTime + thisLapFinishTimeCurrent;
 
                 if (thisLapFinishTimeCurrent < finishTimeOfBestLap && LORDELIO.GameData.Player[p].avatar.curLap > 2)
                 {
@@ -2614,17 +2609,17 @@ namespace Screens
                 int times = (int)Math.Round(Math.Abs(LORDELIO.GameData.Player[p].avatar.jumpRotated.X) / (2 * Math.PI));
 
                 int lastPos = LORDELIO.GameData.Player[p].avatar.lastTrackPos;
-                int alsoReturns = LORDELIO.Race.Track.IsInBounds(LORDELIO.GameData.Player[p].avatar.Position, Vector3.Zero, ref LORDELIO.GameData.Player[p].avatar.lastTrackPos, .05f);
+                int inBoundsResult = LORDELIO.Race.Track.IsInBounds(LORDELIO.GameData.Player[p].avatar.Position, Vector3.Zero, ref LORDELIO.GameData.Player[p].avatar.lastTrackPos, .05f);
                 if (LORDELIO.GameData.Player[p].avatar.lastTrackPos < 0)
                 {
                     LORDELIO.GameData.Player[p].avatar.lastTrackPos = lastPos;
                 }
 
-                if (!fell && alsoReturns > 0)
+                if (!fell && inBoundsResult > 0)
                 {
 
                     float rotationDifference = Math.Abs(FlatRedBall.Math.MathFunctions.AngleToAngle(FlatRedBall.Math.MathFunctions.RegulateAngle(LORDELIO.GameData.Player[p].avatar.RotationY), FlatRedBall.Math.MathFunctions.RegulateAngle(LORDELIO.GameData.Player[p].avatar.startJumpRotation.Y)));
-                    if (rotationDifference < (float)MathHelper.Pi / 12 + ((int)LORDELIO.GameData.Player[p].ranking * (float)MathHelper.Pi / 90))
+                    if (rotationDifference < MathHelper.Pi / 12 + ((int)LORDELIO.GameData.Player[p].ranking * MathHelper.Pi / 90))
                     {
                         LORDELIO.GameData.Player[p].avatar.twirls += times;
                         LORDELIO.GameData.Player[p].avatar.jumpDirection = 5 * times;
@@ -2647,7 +2642,7 @@ namespace Screens
                             }
                         }
                     }
-                    else if (rotationDifference < (float)MathHelper.Pi / 6 + ((int)LORDELIO.GameData.Player[p].ranking * (float)MathHelper.Pi / 45))
+                    else if (rotationDifference < MathHelper.Pi / 6 + ((int)LORDELIO.GameData.Player[p].ranking * MathHelper.Pi / 45))
                     {
                         LORDELIO.GameData.Player[p].avatar.jumpDirection = 3 * times;
                         LORDELIO.GameData.Player[p].avatar.twirls += times;
@@ -2670,7 +2665,7 @@ namespace Screens
                             }
                         }
                     }
-                    else if (rotationDifference < (float)MathHelper.PiOver4 + ((int)LORDELIO.GameData.Player[p].ranking * (float)MathHelper.Pi / 30))
+                    else if (rotationDifference < MathHelper.PiOver4 + ((int)LORDELIO.GameData.Player[p].ranking * MathHelper.Pi / 30))
                     {
                         LORDELIO.GameData.Player[p].avatar.jumpDirection = 2 * times;
                         LORDELIO.GameData.Player[p].avatar.twirls += times;
