@@ -37,7 +37,7 @@ namespace AvatarWrapper
         #region Fields
 
         // skeleton bones (the stand-in's numbering, see AvatarRenderer.ParentBones) that carry the hit spheres
-        const int BoneTorso = 4, BoneLeftFoot = 10, BoneRightFoot = 11, BoneHead = 14, BoneLeftHand = 33, BoneRightHand = 49;
+        protected const int BoneTorso = 4, BoneLeftFoot = 10, BoneRightFoot = 11, BoneHead = 14, BoneLeftHand = 33, BoneRightHand = 49;
 
         // bind pose: each bone's offset from its parent (standing, facing -Z, right side +X); the rest sit on their parent
         static readonly Vector3[] bindPose = BindPose();

@@ -423,7 +423,7 @@ namespace AvatarWrapper
 		{
 			get
 			{
-				RightHand.Center = this.GetBonePositionInWorld((AvatarBone)49);
+				RightHand.Center = this.GetBonePositionInWorld((AvatarBone)BoneRightHand);
 				return RightHand.Center;
 			}
 		}
