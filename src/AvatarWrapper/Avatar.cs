@@ -98,7 +98,7 @@ namespace AvatarWrapper
 
         static Vector3[] BindPose()
         {
-            Vector3[] b = new Vector3[71];
+            Vector3[] b = new Vector3[AvatarAnimationReader.BoneCount];
             b[1] = new Vector3(0, 0.95f, 0);                                        // back lower
             b[2] = new Vector3(-0.1f, 0.9f, 0); b[3] = new Vector3(0.1f, 0.9f, 0);  // hips
             b[4] = new Vector3(0, 0.3f, 0);                                         // back upper
