@@ -595,8 +595,7 @@ namespace AvatarWrapper
                 }
             }
             
-            AvatarColladaAnimation anim = new AvatarColladaAnimation(frames, numFrames);
-            return anim;
+            return new AvatarColladaAnimation(frames, numFrames);
         }
     }    
 }

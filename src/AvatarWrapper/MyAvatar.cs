@@ -347,8 +347,7 @@ namespace AvatarWrapper
 
 		public int TotalAbilityGained()
 		{
-			int total = TotalAttributes();
-			return total - OriginalAttributes;
+			return TotalAttributes() - OriginalAttributes;
 		}
 
         public void AddSounds()
