@@ -1191,7 +1191,7 @@ namespace AvatarWrapper
             double timeFaster = 0.0;
             if (!quit)
             {
-                double average = Competition.RaceInfo[Competition.curRace].distance / Competition.RaceInfo[Competition.curRace].laps / (double)((MaxSpeed * 0.6) + smallprobability);
+                double average = Competition.RaceInfo[Competition.curRace].distance / Competition.RaceInfo[Competition.curRace].laps / ((MaxSpeed * 0.6) + smallprobability);
 
                 //check for bonus score for time (if player crosses the line within the average expected time)
                 for (int lap = 0; lap < lapFinishedTime.Count; lap++)
@@ -1222,7 +1222,7 @@ namespace AvatarWrapper
                     BonusSecondary = secondaryUsed;
                 }
                 //jump ability: only if jumps were attempted (to avoid the /0 error)
-                if (jumpsAttempted > 0 && (double)jumpsCompleted / (double)((double)jumpsAttempted * 4.0f) > smallprobability)
+                if (jumpsAttempted > 0 && (double)jumpsCompleted / ((double)jumpsAttempted * 4.0f) > smallprobability)
                 {
                     BonusJump = jumpsAttempted / Competition.RaceInfo[Competition.curRace].laps;
                 }
