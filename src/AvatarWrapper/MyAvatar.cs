@@ -1150,11 +1150,11 @@ namespace AvatarWrapper
 			{
 				if (secondary.Velocity.Length() == 0)
 				{
-					float anglez = (Throw * Throw);
+					float launchSpeed = (Throw * Throw);
 					if (MaxSpeed > curSpeed)
-						anglez += MaxSpeed;
+						launchSpeed += MaxSpeed;
 					else
-						anglez += curSpeed;
+						launchSpeed += curSpeed;
 
 					secondaryLastTrackPos = lastTrackPos + 1;
 					if (secondaryLastTrackPos >= Race.Track.collideCount)
@@ -1162,7 +1162,7 @@ namespace AvatarWrapper
 						secondaryLastTrackPos -= Race.Track.collideCount;
 					}
 
-                    Vector3 direction = World.Forward * anglez;
+                    Vector3 direction = World.Forward * launchSpeed;
                     direction.Y = 0;
                     secondary.Velocity = direction;
 					secondary.Drag = 0.5f;
