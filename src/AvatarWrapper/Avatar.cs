@@ -37,7 +37,7 @@ namespace AvatarWrapper
         #region Fields
 
         // skeleton bones (the stand-in's numbering, see AvatarRenderer.ParentBones) that carry the hit spheres
-        const int BoneTorso = 4, BoneLeftFoot = 10, BoneRightFoot = 11, BoneHead = 14, BoneLeftHand = 33, BoneRightHand = 49;
+        protected const int BoneTorso = 4, BoneLeftFoot = 10, BoneRightFoot = 11, BoneHead = 14, BoneLeftHand = 33, BoneRightHand = 49;
 
         // bind pose: each bone's offset from its parent (standing, facing -Z, right side +X); the rest sit on their parent
         static readonly Vector3[] bindPose = BindPose();
@@ -98,7 +98,7 @@ namespace AvatarWrapper
 
         static Vector3[] BindPose()
         {
-            Vector3[] b = new Vector3[71];
+            Vector3[] b = new Vector3[AvatarAnimationReader.BoneCount];
             b[1] = new Vector3(0, 0.95f, 0);                                        // back lower
             b[2] = new Vector3(-0.1f, 0.9f, 0); b[3] = new Vector3(0.1f, 0.9f, 0);  // hips
             b[4] = new Vector3(0, 0.3f, 0);                                         // back upper

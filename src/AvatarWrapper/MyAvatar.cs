@@ -347,8 +347,7 @@ namespace AvatarWrapper
 
 		public int TotalAbilityGained()
 		{
-			int total = TotalAttributes();
-			return total - OriginalAttributes;
+			return TotalAttributes() - OriginalAttributes;
 		}
 
         public void AddSounds()
@@ -423,7 +422,7 @@ namespace AvatarWrapper
 		{
 			get
 			{
-				RightHand.Center = this.GetBonePositionInWorld((AvatarBone)49);
+				RightHand.Center = this.GetBonePositionInWorld((AvatarBone)BoneRightHand);
 				return RightHand.Center;
 			}
 		}
@@ -1151,11 +1150,11 @@ namespace AvatarWrapper
 			{
 				if (secondary.Velocity.Length() == 0)
 				{
-					float anglez = (Throw * Throw);
+					float launchSpeed = (Throw * Throw);
 					if (MaxSpeed > curSpeed)
-						anglez += MaxSpeed;
+						launchSpeed += MaxSpeed;
 					else
-						anglez += curSpeed;
+						launchSpeed += curSpeed;
 
 					secondaryLastTrackPos = lastTrackPos + 1;
 					if (secondaryLastTrackPos >= Race.Track.collideCount)
@@ -1163,7 +1162,7 @@ namespace AvatarWrapper
 						secondaryLastTrackPos -= Race.Track.collideCount;
 					}
 
-                    Vector3 direction = World.Forward * anglez;
+                    Vector3 direction = World.Forward * launchSpeed;
                     direction.Y = 0;
                     secondary.Velocity = direction;
 					secondary.Drag = 0.5f;
@@ -1192,7 +1191,7 @@ namespace AvatarWrapper
             double timeFaster = 0.0;
             if (!quit)
             {
-                double average = Competition.RaceInfo[Competition.curRace].distance / Competition.RaceInfo[Competition.curRace].laps / (double)((MaxSpeed * 0.6) + smallprobability);
+                double average = Competition.RaceInfo[Competition.curRace].distance / Competition.RaceInfo[Competition.curRace].laps / ((MaxSpeed * 0.6) + smallprobability);
 
                 //check for bonus score for time (if player crosses the line within the average expected time)
                 for (int lap = 0; lap < lapFinishedTime.Count; lap++)
@@ -1223,7 +1222,7 @@ namespace AvatarWrapper
                     BonusSecondary = secondaryUsed;
                 }
                 //jump ability: only if jumps were attempted (to avoid the /0 error)
-                if (jumpsAttempted > 0 && (double)jumpsCompleted / (double)((double)jumpsAttempted * 4.0f) > smallprobability)
+                if (jumpsAttempted > 0 && (double)jumpsCompleted / ((double)jumpsAttempted * 4.0f) > smallprobability)
                 {
                     BonusJump = jumpsAttempted / Competition.RaceInfo[Competition.curRace].laps;
                 }
