@@ -1051,12 +1051,12 @@ namespace Screens
             {
                 onSecondFrame = true;
             }
-            bool cameraMoved = false;
+            bool processingGamePad = false;
             if (LORDELIO.GameData.status == LORDELIO.GameStatus.PlayerSetup)
             {
                 if (Guide.IsVisible || LORDELIO.GuideState.wasVisible)
                 {
-                    cameraMoved = true;
+                    processingGamePad = true;
                 }
                 else
                 {
@@ -1160,7 +1160,7 @@ namespace Screens
                         {
                             if (i != (int)LORDELIO.GameData.controllingPlayer)
                             {
-                                cameraMoved = true;
+                                processingGamePad = true;
                             }
                             for (int j = 0; j < LORDELIO.GameData.Player.Count; j++)
                             {
@@ -1188,7 +1188,7 @@ namespace Screens
                         {
                             if (i != (int)LORDELIO.GameData.controllingPlayer)
                             {
-                                cameraMoved = true;
+                                processingGamePad = true;
                             }
                             bool found = false;
                             for (int j = 0; j < LORDELIO.GameData.Player.Count; j++)
@@ -1266,7 +1266,7 @@ namespace Screens
                     }
                 }
             }
-            if (!cameraMoved && !loadingSequence && !unload)
+            if (!processingGamePad && !loadingSequence && !unload)
             {
                 for (int i = 0; i < LORDELIO.GameData.Player.Count; i++)
                 {
