@@ -314,7 +314,6 @@ namespace Screens
             Text t = GetTextItemAtMouse();
             if (t != null)
             {
-                Vector3 pos = t.Position;
                 mouseSelector = GetSelectorFromPosition(t.Position);
             }
             
