@@ -70,7 +70,7 @@ namespace Screens
 
             Sprite bk = null;
             // Set the background picture to fit the screen
-            bk = ((AttachableList<Sprite>)mSprites).FindByName("background1");
+            bk = mSprites.FindByName("background1");
             bk.ScaleX = SpriteManager.Camera.OrthogonalWidth / 2.0f;
             bk.ScaleY = SpriteManager.Camera.OrthogonalHeight / 2.0f;
             bk.Y = 0;
@@ -79,19 +79,19 @@ namespace Screens
 
             // Show the Title
             Text title;
-            title = ((AttachableList<Text>)mTexts).FindByName("Title");
+            title = mTexts.FindByName("Title");
             title.DisplayText = GameData.title;
 
             // Show the Tagline
             Text tagline;
-            tagline = ((AttachableList<Text>)mTexts).FindByName("TagLine");
+            tagline = mTexts.FindByName("TagLine");
             tagline.DisplayText = GameData.tagline;
 
             // Load up menus and highlighter
             SetupScreen();
 
             // Activate the Highlighter
-            Sprite selector = ((AttachableList<Sprite>)mSprites).FindByName("selector");
+            Sprite selector = mSprites.FindByName("selector");
             Sprite newS = SpriteManager.AddSprite("Content\\highlight");
             newS.Position = selector.Position;
             newS.ScaleX = tagline.Scale * (tagline.DisplayText.Length + 1) / 2f;
@@ -101,15 +101,15 @@ namespace Screens
             newS.X -= 200f;
             newS.Z -= 1;
             newS.AttachTo(selector, true);
-            ((AttachableList<Sprite>)mSprites).Add(newS);
+            mSprites.Add(newS);
 
             // Change all of the fonts
-            for (int i = 0; i < ((AttachableList<Text>)mTexts).Count; i++)
+            for (int i = 0; i < mTexts.Count; i++)
             {
-                ((AttachableList<Text>)mTexts)[i].Font = MyFonts.FindByName("Traktor");
+                mTexts[i].Font = MyFonts.FindByName("Traktor");
             }
 
-            ((AttachableList<Text>)mTexts).FindByName("TagLine").Font = MyFonts.FindByName("GingerMint");
+            mTexts.FindByName("TagLine").Font = MyFonts.FindByName("GingerMint");
 
             base.Initialize();
         }
@@ -133,7 +133,7 @@ namespace Screens
 
             if (curMenu != null)
             {
-                Text menuText = ((AttachableList<Text>)mTexts).FindByName("Menu");
+                Text menuText = mTexts.FindByName("Menu");
 
                 // Set up the menu items
                 // Display first element
@@ -163,7 +163,7 @@ namespace Screens
                         temp.Alpha = 0.75f;
                     }
 
-                    ((AttachableList<Text>)mTexts).Add(TextManager.AddText(temp));
+                    mTexts.Add(TextManager.AddText(temp));
                     minMenuY = temp.Y;
                 }
 
@@ -176,7 +176,7 @@ namespace Screens
                         temp.DisplayText = "BUY NOW";
                         temp.Name = "BUY NOW";
 
-                        ((AttachableList<Text>)mTexts).Add(TextManager.AddText(temp));
+                        mTexts.Add(TextManager.AddText(temp));
                         minMenuY = temp.Y;
                     }
                 }
@@ -186,9 +186,9 @@ namespace Screens
                 {
                     // Process SoundVolume
                     if (GameData.SoundVolume > 0)
-                        ((AttachableList<Text>)mTexts).FindByName("Sound").DisplayText = "Sound FX: ON";
+                        mTexts.FindByName("Sound").DisplayText = "Sound FX: ON";
                     else
-                        ((AttachableList<Text>)mTexts).FindByName("Sound").DisplayText = "Sound FX: OFF";
+                        mTexts.FindByName("Sound").DisplayText = "Sound FX: OFF";
                 }
             }
         }
@@ -310,11 +310,11 @@ namespace Screens
 
         string GetMenuItemAtY(float y)
         {
-            for (int i = 0; i < ((AttachableList<Text>)mTexts).Count; i++)
+            for (int i = 0; i < mTexts.Count; i++)
             {
-                if (y == ((AttachableList<Text>)mTexts)[i].Y)
+                if (y == mTexts[i].Y)
                 {
-                    return ((AttachableList<Text>)mTexts)[i].DisplayText;
+                    return mTexts[i].DisplayText;
                 }
             }
             return "";
@@ -322,7 +322,7 @@ namespace Screens
 
         string GetMenuItemAtMouse()
         {
-            using (System.Collections.Generic.IEnumerator<Text> enumerator = ((AttachableList<Text>)mTexts).GetEnumerator())
+            using (System.Collections.Generic.IEnumerator<Text> enumerator = mTexts.GetEnumerator())
             {
                 while (enumerator.MoveNext());
             }
@@ -348,7 +348,7 @@ namespace Screens
                         }
                         else
                         {
-                            proc = GetMenuItemAtY(((AttachableList<Sprite>)mSprites).FindByName("selector").Y);
+                            proc = GetMenuItemAtY(mSprites.FindByName("selector").Y);
                         }
 
                         if (proc.Contains("Play Now") || proc.Contains("Accept Options") || proc.Contains("Player Setup"))
@@ -429,12 +429,12 @@ namespace Screens
                             if (GameData.SoundVolume == 100)
                             {
                                 GameData.SoundVolume = 0;
-                                ((AttachableList<Text>)mTexts).FindByName("Sound").DisplayText = "Sound FX: OFF";
+                                mTexts.FindByName("Sound").DisplayText = "Sound FX: OFF";
                             }
                             else
                             {
                                 GameData.SoundVolume = 100;
-                                ((AttachableList<Text>)mTexts).FindByName("Sound").DisplayText = "Sound FX: ON";
+                                mTexts.FindByName("Sound").DisplayText = "Sound FX: ON";
                                 try
                                 {
                                     if (GameData.SoundVolume > 0)
@@ -448,49 +448,49 @@ namespace Screens
                             if (GameData.SoundVolume > 0)
                                 GameSounds.RePlay(MySounds.MenuLeftRight);
                             GameData.ChangeNumRounds(true);
-                            ((AttachableList<Text>)mTexts).FindByName("Races").DisplayText = "Number of Races: " + GameData.numRounds;
+                            mTexts.FindByName("Races").DisplayText = "Number of Races: " + GameData.numRounds;
                         }
                         else if (proc.Contains("Number of Players"))
                         {
                             if (GameData.SoundVolume > 0)
                                 GameSounds.RePlay(MySounds.MenuLeftRight);
                             GameData.ChangeNumPlayers(true);
-                            ((AttachableList<Text>)mTexts).FindByName("Players").DisplayText = "Number of Players: " + GameData.numPlayers;
+                            mTexts.FindByName("Players").DisplayText = "Number of Players: " + GameData.numPlayers;
                         }
                         else if (proc.Contains("Venue"))
                         {
                             if (GameData.SoundVolume > 0)
                                 GameSounds.RePlay(MySounds.MenuLeftRight);
                             GameData.SetVenue(1);
-                            ((AttachableList<Text>)mTexts).FindByName("Venues").DisplayText = "Venue: " + GameData.GetVenue;
+                            mTexts.FindByName("Venues").DisplayText = "Venue: " + GameData.GetVenue;
                         }
                         else if (proc.Contains("Difficulty"))
                         {
                             if (GameData.SoundVolume > 0)
                                 GameSounds.RePlay(MySounds.MenuLeftRight);
                             GameData.SetDifficulty(-1);
-                            ((AttachableList<Text>)mTexts).FindByName("Difficulty").DisplayText = "Difficulty: " + GameData.GetDifficulty;
+                            mTexts.FindByName("Difficulty").DisplayText = "Difficulty: " + GameData.GetDifficulty;
                         }
                         else if (proc.Contains("Minimum"))
                         {
                             if (GameData.SoundVolume > 0)
                                 GameSounds.RePlay(MySounds.MenuLeftRight);
                             GameData.SetMinLaps(1);
-                            ((AttachableList<Text>)mTexts).FindByName("MinLaps").DisplayText = "Minimum Laps: " + GameData.MinLaps;
-                            ((AttachableList<Text>)mTexts).FindByName("MaxLaps").DisplayText = "Maximum Laps: " + GameData.MaxLaps;
+                            mTexts.FindByName("MinLaps").DisplayText = "Minimum Laps: " + GameData.MinLaps;
+                            mTexts.FindByName("MaxLaps").DisplayText = "Maximum Laps: " + GameData.MaxLaps;
                         }
                         else if (proc.Contains("Maximum"))
                         {
                             if (GameData.SoundVolume > 0)
                                 GameSounds.RePlay(MySounds.MenuLeftRight);
                             GameData.SetMaxLaps(1);
-                            ((AttachableList<Text>)mTexts).FindByName("MinLaps").DisplayText = "Minimum Laps: " + GameData.MinLaps;
-                            ((AttachableList<Text>)mTexts).FindByName("MaxLaps").DisplayText = "Maximum Laps: " + GameData.MaxLaps;
+                            mTexts.FindByName("MinLaps").DisplayText = "Minimum Laps: " + GameData.MinLaps;
+                            mTexts.FindByName("MaxLaps").DisplayText = "Maximum Laps: " + GameData.MaxLaps;
                         }
                         else if (proc.Contains("Game Type"))
                         {
                             GameData.gameType = (GameType)(1 + (int)GameData.gameType);
-                            ((AttachableList<Text>)mTexts).FindByName("GameType").DisplayText = "Game Type: " + GameData.GetGameType();
+                            mTexts.FindByName("GameType").DisplayText = "Game Type: " + GameData.GetGameType();
                         }
                         else if (proc.Contains("Exit") || proc.Contains("Back to Main"))
                         {
@@ -507,26 +507,26 @@ namespace Screens
                         break;
                     case Keys.Left:
                         // get the text value of the menu item at the selector's position
-                        proc = GetMenuItemAtY(((AttachableList<Sprite>)mSprites).FindByName("selector").Y);
+                        proc = GetMenuItemAtY(mSprites.FindByName("selector").Y);
 
                         if (proc.Contains("Races"))
                         {
                             if (GameData.SoundVolume > 0)
                                 GameSounds.RePlay(MySounds.MenuLeftRight);
                             GameData.ChangeNumRounds(false);
-                            ((AttachableList<Text>)mTexts).FindByName("Races").DisplayText = "Number of Races: " + GameData.numRounds;
+                            mTexts.FindByName("Races").DisplayText = "Number of Races: " + GameData.numRounds;
                         }
                         else if (proc.Contains("Sound"))
                         {
                             if (GameData.SoundVolume == 100)
                             {
                                 GameData.SoundVolume = 0;
-                                ((AttachableList<Text>)mTexts).FindByName("Sound").DisplayText = "Sound FX: OFF";
+                                mTexts.FindByName("Sound").DisplayText = "Sound FX: OFF";
                             }
                             else
                             {
                                 GameData.SoundVolume = 100;
-                                ((AttachableList<Text>)mTexts).FindByName("Sound").DisplayText = "Sound FX: ON";
+                                mTexts.FindByName("Sound").DisplayText = "Sound FX: ON";
                                 try
                                 {
                                     if (GameData.SoundVolume > 0)
@@ -541,7 +541,7 @@ namespace Screens
                             if (GameData.SoundVolume > 0)
                                 GameSounds.RePlay(MySounds.MenuLeftRight);
                             GameData.ChangeNumPlayers(false);
-                            ((AttachableList<Text>)mTexts).FindByName("Players").DisplayText = "Number of Players: " + GameData.numPlayers;
+                            mTexts.FindByName("Players").DisplayText = "Number of Players: " + GameData.numPlayers;
                         }
                         else if (proc.Contains("Venue"))
                         {
@@ -549,7 +549,7 @@ namespace Screens
                             if (GameData.SoundVolume > 0)
                                 GameSounds.RePlay(MySounds.MenuLeftRight);
                             GameData.SetVenue(-1);
-                            ((AttachableList<Text>)mTexts).FindByName("Venues").DisplayText = "Venue: " + GameData.GetVenue;
+                            mTexts.FindByName("Venues").DisplayText = "Venue: " + GameData.GetVenue;
                         }
                         else if (proc.Contains("Difficulty"))
                         {
@@ -557,7 +557,7 @@ namespace Screens
                             if (GameData.SoundVolume > 0)
                                 GameSounds.RePlay(MySounds.MenuLeftRight);
                             GameData.SetDifficulty(1);
-                            ((AttachableList<Text>)mTexts).FindByName("Difficulty").DisplayText = "Difficulty: " + GameData.GetDifficulty;
+                            mTexts.FindByName("Difficulty").DisplayText = "Difficulty: " + GameData.GetDifficulty;
                         }
                         else if (proc.Contains("Minimum"))
                         {
@@ -565,8 +565,8 @@ namespace Screens
                             if (GameData.SoundVolume > 0)
                                 GameSounds.RePlay(MySounds.MenuLeftRight);
                             GameData.SetMinLaps(-1);
-                            ((AttachableList<Text>)mTexts).FindByName("MinLaps").DisplayText = "Minimum Laps: " + GameData.MinLaps;
-                            ((AttachableList<Text>)mTexts).FindByName("MaxLaps").DisplayText = "Maximum Laps: " + GameData.MaxLaps;
+                            mTexts.FindByName("MinLaps").DisplayText = "Minimum Laps: " + GameData.MinLaps;
+                            mTexts.FindByName("MaxLaps").DisplayText = "Maximum Laps: " + GameData.MaxLaps;
                         }
                         else if (proc.Contains("Maximum"))
                         {
@@ -574,37 +574,37 @@ namespace Screens
                             if (GameData.SoundVolume > 0)
                                 GameSounds.RePlay(MySounds.MenuLeftRight);
                             GameData.SetMaxLaps(-1);
-                            ((AttachableList<Text>)mTexts).FindByName("MinLaps").DisplayText = "Minimum Laps: " + GameData.MinLaps;
-                            ((AttachableList<Text>)mTexts).FindByName("MaxLaps").DisplayText = "Maximum Laps: " + GameData.MaxLaps;
+                            mTexts.FindByName("MinLaps").DisplayText = "Minimum Laps: " + GameData.MinLaps;
+                            mTexts.FindByName("MaxLaps").DisplayText = "Maximum Laps: " + GameData.MaxLaps;
                         }
                         else if (proc.Contains("Game Type"))
                         {
                             GameData.gameType = (GameType)((int)GameData.gameType - 1);
-                            ((AttachableList<Text>)mTexts).FindByName("GameType").DisplayText = "Game Type: " + GameData.GetGameType();
+                            mTexts.FindByName("GameType").DisplayText = "Game Type: " + GameData.GetGameType();
                         }
                         break;
                     case Keys.Right:
                         // get the text value of the menu item at the selector's position
-                        proc = GetMenuItemAtY(((AttachableList<Sprite>)mSprites).FindByName("selector").Y);
+                        proc = GetMenuItemAtY(mSprites.FindByName("selector").Y);
 
                         if (proc.Contains("Races"))
                         {
                             if (GameData.SoundVolume > 0)
                                 GameSounds.RePlay(MySounds.MenuLeftRight);
                             GameData.ChangeNumRounds(true);
-                            ((AttachableList<Text>)mTexts).FindByName("Races").DisplayText = "Number of Races: " + GameData.numRounds;
+                            mTexts.FindByName("Races").DisplayText = "Number of Races: " + GameData.numRounds;
                         }
                         else if (proc.Contains("Sound"))
                         {
                             if (GameData.SoundVolume == 100)
                             {
                                 GameData.SoundVolume = 0;
-                                ((AttachableList<Text>)mTexts).FindByName("Sound").DisplayText = "Sound FX: OFF";
+                                mTexts.FindByName("Sound").DisplayText = "Sound FX: OFF";
                             }
                             else
                             {
                                 GameData.SoundVolume = 100;
-                                ((AttachableList<Text>)mTexts).FindByName("Sound").DisplayText = "Sound FX: ON";
+                                mTexts.FindByName("Sound").DisplayText = "Sound FX: ON";
                                 try
                                 {
                                     if (GameData.SoundVolume > 0)
@@ -618,42 +618,42 @@ namespace Screens
                             if (GameData.SoundVolume > 0)
                                 GameSounds.RePlay(MySounds.MenuLeftRight);
                             GameData.ChangeNumPlayers(true);
-                            ((AttachableList<Text>)mTexts).FindByName("Players").DisplayText = "Number of Players: " + GameData.numPlayers;
+                            mTexts.FindByName("Players").DisplayText = "Number of Players: " + GameData.numPlayers;
                         }
                         else if (proc.Contains("Venue"))
                         {
                             if (GameData.SoundVolume > 0)
                                 GameSounds.RePlay(MySounds.MenuLeftRight);
                             GameData.SetVenue(1);
-                            ((AttachableList<Text>)mTexts).FindByName("Venues").DisplayText = "Venue: " + GameData.GetVenue;
+                            mTexts.FindByName("Venues").DisplayText = "Venue: " + GameData.GetVenue;
                         }
                         else if (proc.Contains("Difficulty"))
                         {
                             if (GameData.SoundVolume > 0)
                                 GameSounds.RePlay(MySounds.MenuLeftRight);
                             GameData.SetDifficulty(-1);
-                            ((AttachableList<Text>)mTexts).FindByName("Difficulty").DisplayText = "Difficulty: " + GameData.GetDifficulty;
+                            mTexts.FindByName("Difficulty").DisplayText = "Difficulty: " + GameData.GetDifficulty;
                         }
                         else if (proc.Contains("Minimum"))
                         {
                             if (GameData.SoundVolume > 0)
                                 GameSounds.RePlay(MySounds.MenuLeftRight);
                             GameData.SetMinLaps(1);
-                            ((AttachableList<Text>)mTexts).FindByName("MinLaps").DisplayText = "Minimum Laps: " + GameData.MinLaps;
-                            ((AttachableList<Text>)mTexts).FindByName("MaxLaps").DisplayText = "Maximum Laps: " + GameData.MaxLaps;
+                            mTexts.FindByName("MinLaps").DisplayText = "Minimum Laps: " + GameData.MinLaps;
+                            mTexts.FindByName("MaxLaps").DisplayText = "Maximum Laps: " + GameData.MaxLaps;
                         }
                         else if (proc.Contains("Maximum"))
                         {
                             if (GameData.SoundVolume > 0)
                                 GameSounds.RePlay(MySounds.MenuLeftRight);
                             GameData.SetMaxLaps(1);
-                            ((AttachableList<Text>)mTexts).FindByName("MinLaps").DisplayText = "Minimum Laps: " + GameData.MinLaps;
-                            ((AttachableList<Text>)mTexts).FindByName("MaxLaps").DisplayText = "Maximum Laps: " + GameData.MaxLaps;
+                            mTexts.FindByName("MinLaps").DisplayText = "Minimum Laps: " + GameData.MinLaps;
+                            mTexts.FindByName("MaxLaps").DisplayText = "Maximum Laps: " + GameData.MaxLaps;
                         }
                         else if (proc.Contains("Game Type"))
                         {
                             GameData.gameType = (GameType)(1 + (int)GameData.gameType);
-                            ((AttachableList<Text>)mTexts).FindByName("GameType").DisplayText = "Game Type: " + GameData.GetGameType();
+                            mTexts.FindByName("GameType").DisplayText = "Game Type: " + GameData.GetGameType();
                         }
                         break;
                 }
@@ -896,7 +896,7 @@ namespace Screens
             {
                 GuideState.ClearGuideScreen(GuideScreen.ShowMarketplace);
                 dialogOpen = false;
-                if (GetMenuItemAtY(((AttachableList<Sprite>)mSprites).FindByName("selector").Y).Contains("Exit"))
+                if (GetMenuItemAtY(mSprites.FindByName("selector").Y).Contains("Exit"))
                 {
                     if (DialogScreen.Result != DlgResult.No)
                         FlatRedBall.FlatRedBallServices.Game.Exit();
@@ -930,7 +930,7 @@ namespace Screens
                     {
                         GuideState.RunGuideScreen(GuideScreen.ShowMarketplace, GameData.controllingPlayer, null);
                     }
-                    else if (GetMenuItemAtY(((AttachableList<Sprite>)mSprites).FindByName("selector").Y).Contains("Exit"))
+                    else if (GetMenuItemAtY(mSprites.FindByName("selector").Y).Contains("Exit"))
                     {
                         if (DialogScreen.Result != DlgResult.No)
                         {
@@ -960,10 +960,10 @@ namespace Screens
                         // Play a sound for changing selections
                         if (GameData.SoundVolume > 0)
                             GameSounds.RePlay(MySounds.MenuUpDown);
-                        ((AttachableList<Sprite>)mSprites).FindByName("selector").Y -= GameData.menuLineSize;
-                        if (((AttachableList<Sprite>)mSprites).FindByName("selector").Y < minMenuY)
+                        mSprites.FindByName("selector").Y -= GameData.menuLineSize;
+                        if (mSprites.FindByName("selector").Y < minMenuY)
                         {
-                            ((AttachableList<Sprite>)mSprites).FindByName("selector").Y = maxMenuY;
+                            mSprites.FindByName("selector").Y = maxMenuY;
                         }
                         lastKeyPressed = TimeManager.CurrentTime;
                     }
@@ -975,10 +975,10 @@ namespace Screens
                         // Play a sound for changing selections
                         if (GameData.SoundVolume > 0)
                             GameSounds.RePlay(MySounds.MenuUpDown);
-                        ((AttachableList<Sprite>)mSprites).FindByName("selector").Y += GameData.menuLineSize;
-                        if (((AttachableList<Sprite>)mSprites).FindByName("selector").Y > maxMenuY)
+                        mSprites.FindByName("selector").Y += GameData.menuLineSize;
+                        if (mSprites.FindByName("selector").Y > maxMenuY)
                         {
-                            ((AttachableList<Sprite>)mSprites).FindByName("selector").Y = minMenuY;
+                            mSprites.FindByName("selector").Y = minMenuY;
                         }
                         lastKeyPressed = TimeManager.CurrentTime;
                     }
@@ -1035,23 +1035,23 @@ namespace Screens
                 switch (helpscreen)
                 {
                     case 0:
-                        ((AttachableList<Sprite>)mSprites).FindByName("help1").Visible = false;
-                        ((AttachableList<Sprite>)mSprites).FindByName("help2").Visible = false;
-                        ((AttachableList<Sprite>)mSprites).FindByName("helpBack").Visible = false;
+                        mSprites.FindByName("help1").Visible = false;
+                        mSprites.FindByName("help2").Visible = false;
+                        mSprites.FindByName("helpBack").Visible = false;
                         showHelp = false;
                         helpscreen = 1;
                         break;
 
                     case 1:
-                        ((AttachableList<Sprite>)mSprites).FindByName("help1").Visible = true;
-                        ((AttachableList<Sprite>)mSprites).FindByName("help2").Visible = false;
-                        ((AttachableList<Sprite>)mSprites).FindByName("helpBack").Visible = true;
+                        mSprites.FindByName("help1").Visible = true;
+                        mSprites.FindByName("help2").Visible = false;
+                        mSprites.FindByName("helpBack").Visible = true;
                         break;
 
                     case 2:
-                        ((AttachableList<Sprite>)mSprites).FindByName("help1").Visible = false;
-                        ((AttachableList<Sprite>)mSprites).FindByName("help2").Visible = true;
-                        ((AttachableList<Sprite>)mSprites).FindByName("helpBack").Visible = true;
+                        mSprites.FindByName("help1").Visible = false;
+                        mSprites.FindByName("help2").Visible = true;
+                        mSprites.FindByName("helpBack").Visible = true;
                         break;
                 }
             }
