@@ -67,8 +67,7 @@ namespace LORDELIO
         {
             if (moved != 0)
             {
-                GameType thisGameType = GameData.gameType;
-                switch (thisGameType)
+                switch (GameData.gameType)
                 {
                     case GameType.Local:
                         if (playerType == PlayerType.Local)
