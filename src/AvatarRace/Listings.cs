@@ -102,9 +102,9 @@ namespace LORDELIO
                 case PlayerType.Local:
                 case PlayerType.AI:
                     ranking += moved;
-                    if ((int)ranking < 1)
+                    if (ranking < Ranking.Highschool)
                         ranking = Ranking.Highschool;
-                    else if ((int)ranking > 5)
+                    else if (ranking > Ranking.Champion)
                         ranking = Ranking.Champion;
                     break;
             }
