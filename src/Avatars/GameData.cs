@@ -813,8 +813,7 @@ namespace LORDELIO
 
         public static GameMode GetGameMode(string gamemode)
         {
-            object o = Enum.Parse(gameMode.GetType(), gamemode.Replace(" ", "_"), true);
-            return (GameMode)o;
+            return (GameMode)Enum.Parse(gameMode.GetType(), gamemode.Replace(" ", "_"), true);
         }
         #endregion Change GameType and Mode
 
