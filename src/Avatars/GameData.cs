@@ -790,7 +790,7 @@ namespace LORDELIO
                     case (GameType.Local): { break; }
                     default:
                         {
-                            if ((int)gameMode > 1)
+                            if (gameMode > GameMode.Simultaneous)
                             {
                                 gameMode = GameMode.Single_Shot;
                             }
