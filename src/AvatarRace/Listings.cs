@@ -67,8 +67,7 @@ namespace LORDELIO
         {
             if (moved != 0)
             {
-                GameType thisGameType = GameData.gameType;
-                switch (thisGameType)
+                switch (GameData.gameType)
                 {
                     case GameType.Local:
                         if (playerType == PlayerType.Local)
@@ -103,9 +102,9 @@ namespace LORDELIO
                 case PlayerType.Local:
                 case PlayerType.AI:
                     ranking += moved;
-                    if ((int)ranking < 1)
+                    if (ranking < Ranking.Highschool)
                         ranking = Ranking.Highschool;
-                    else if ((int)ranking > 5)
+                    else if (ranking > Ranking.Champion)
                         ranking = Ranking.Champion;
                     break;
             }
