@@ -152,7 +152,7 @@ namespace LORDELIO
                 Vector3.Distance(v2,v3) +
                 Vector3.Distance(v3, v4);                
 
-            float iterVal = totalLength / (float)radius + 1;
+            float iterVal = totalLength / radius + 1;
 
             for (int i = 0; i < iterVal; i++)
             {

@@ -722,8 +722,8 @@ namespace Screens
             if (editSelected != TrackEditorSelection.Point && editSelected != TrackEditorSelection.None)
             {
                 mTexts.FindByName(WidthNumber).DisplayText =
-                    Vector2.Distance(Vector2.Zero, new Vector2((float)trackPoint[pointSelected].AbsolutePoint1.X - (float)trackPoint[pointSelected].AbsolutePoint2.X,
-                    (float)trackPoint[pointSelected].AbsolutePoint1.Z - (float)trackPoint[pointSelected].AbsolutePoint2.Z)).ToString();
+                    Vector2.Distance(Vector2.Zero, new Vector2(trackPoint[pointSelected].AbsolutePoint1.X - trackPoint[pointSelected].AbsolutePoint2.X,
+                    trackPoint[pointSelected].AbsolutePoint1.Z - trackPoint[pointSelected].AbsolutePoint2.Z)).ToString();
                 mTexts.FindByName(WidthRatio).DisplayText = "";
             }
             mTexts.FindByName(SelectedPoint).DisplayText = Strings.doubleDigits[pointSelected];
@@ -938,7 +938,7 @@ namespace Screens
                 if (myMag > 0.5f)
                 {
                     Vector3 moveTo = Vector3.Zero;
-                    moveTo = Vector3.Normalize(sphere.RotationMatrix.Forward) * AvatarWrapper.MyAvatar.MIN_MAXSPEED * (float)TimeManager.SecondDifference * myMag;
+                    moveTo = Vector3.Normalize(sphere.RotationMatrix.Forward) * AvatarWrapper.MyAvatar.MIN_MAXSPEED * TimeManager.SecondDifference * myMag;
                     if (InputManager.Xbox360GamePads[(int)GameData.controllingPlayer].ButtonDown(Xbox360GamePad.Button.RightShoulder))
                     {
                         target.Position += moveTo;
@@ -969,18 +969,18 @@ namespace Screens
                     {
                         if (editSelected == TrackEditorSelection.Point)
                         {
-                            UpdateTrackPointRadius(yVal * (float)TimeManager.SecondDifference);
+                            UpdateTrackPointRadius(yVal * TimeManager.SecondDifference);
                         }
                         else if (editSelected != TrackEditorSelection.None)
                         {
-                            UpdatePointTo(Vector3.Zero, true, yVal * (float)TimeManager.SecondDifference);
+                            UpdatePointTo(Vector3.Zero, true, yVal * TimeManager.SecondDifference);
                         }
                     }
                     else if (tweak)// Y is held, update ratio
                     {
                         if (editSelected == TrackEditorSelection.Point)
                         {
-                            UpdateTrackPointChangeRatio(yVal * (float)TimeManager.SecondDifference);
+                            UpdateTrackPointChangeRatio(yVal * TimeManager.SecondDifference);
                         }
                     }
                 }
@@ -1018,9 +1018,9 @@ namespace Screens
                 float myMag = (float)InputManager.Xbox360GamePads[(int)GameData.controllingPlayer].RightStick.Magnitude;
                 if (myMag > 0.5f)
                 {
-                    camAccel += myMag * (float)TimeManager.SecondDifference * 10;
+                    camAccel += myMag * TimeManager.SecondDifference * 10;
                     Vector3 moveTo = Vector3.Zero;
-                    moveTo = Vector3.Normalize(sphere.RotationMatrix.Forward) * AvatarWrapper.MyAvatar.MAX_MAXSPEED * (float)TimeManager.SecondDifference * myMag * 20;
+                    moveTo = Vector3.Normalize(sphere.RotationMatrix.Forward) * AvatarWrapper.MyAvatar.MAX_MAXSPEED * TimeManager.SecondDifference * myMag * 20;
                     camMoveTo.Velocity = moveTo * camAccel;
                 }
                 else
@@ -1035,8 +1035,8 @@ namespace Screens
                 if (moveCam)
                 {
                     camZoomSpeed += Math.Abs(InputManager.Xbox360GamePads[(int)GameData.controllingPlayer].RightStick.Position.Y) *
-                        (float)TimeManager.SecondDifference * 100f;
-                    float updateZoom = InputManager.Xbox360GamePads[(int)GameData.controllingPlayer].RightStick.Position.Y * (float)TimeManager.SecondDifference * 100f * camZoomSpeed;
+                        TimeManager.SecondDifference * 100f;
+                    float updateZoom = InputManager.Xbox360GamePads[(int)GameData.controllingPlayer].RightStick.Position.Y * TimeManager.SecondDifference * 100f * camZoomSpeed;
                     if (Math.Abs(updateZoom) > 0.1f)
                     {
                         Vector3 normVect = Vector3.Normalize(SpriteManager.Camera.RelativePosition);
@@ -1048,7 +1048,7 @@ namespace Screens
                             {
                                 zoom
                                     = Vector3.Distance(Vector3.Zero, moveToVec);
-                                zoom += (float)TimeManager.SecondDifference * updateZoom;
+                                zoom += TimeManager.SecondDifference * updateZoom;
                                 SpriteManager.Camera.RelativePosition
                                     = normVect * zoom;
                             }
@@ -1057,7 +1057,7 @@ namespace Screens
                         {
                             zoom
                                     = Vector3.Distance(Vector3.Zero, moveToVec);
-                            zoom += (float)TimeManager.SecondDifference * updateZoom;
+                            zoom += TimeManager.SecondDifference * updateZoom;
                             if (zoom < this.minZoom)
                             {
                                 zoom = this.minZoom;
@@ -1087,7 +1087,7 @@ namespace Screens
                 if (moveCam)
                 {
                     sphere.Velocity = (camMoveTo.Position - sphere.Position) * 3;
-                    if (Vector3.Distance(sphere.Position, camMoveTo.Position) < Vector3.Distance(Vector3.Zero, sphere.Velocity * 3 * (float)TimeManager.SecondDifference))
+                    if (Vector3.Distance(sphere.Position, camMoveTo.Position) < Vector3.Distance(Vector3.Zero, sphere.Velocity * 3 * TimeManager.SecondDifference))
                     {
                         sphere.Velocity = Vector3.Zero;
                         sphere.Position = camMoveTo.Position;
@@ -1251,7 +1251,7 @@ namespace Screens
             if (!firstTimeCalled && (loadingSequence || unload))
             {
                 //Turn off sphere
-                sphere.Velocity *= 0.7f * (float)TimeManager.SecondDifference;
+                sphere.Velocity *= 0.7f * TimeManager.SecondDifference;
                 //if they're in loading, loading in
                 if (loadingSequence)
                 {//If they press anything on keyboard/Any controller, turn off
