@@ -923,7 +923,7 @@ namespace Screens
             if ((rotation == false) && (tweak == false))
             {
                 float rollAngle = 0f;
-                rollAngle = -1.5707964f + (float)InputManager.Xbox360GamePads[(int)GameData.controllingPlayer].LeftStick.Angle;
+                rollAngle = -MathHelper.PiOver2 + (float)InputManager.Xbox360GamePads[(int)GameData.controllingPlayer].LeftStick.Angle;
                 Matrix psiMatrix = Matrix.CreateRotationY(rollAngle);
                 Matrix temp = SpriteManager.Camera.RotationMatrix;
                 Vector3 inputForwardd = temp.Forward;
@@ -931,7 +931,7 @@ namespace Screens
                 inputForwardd.Normalize();
                 Vector3 inputaRotatedVector = Vector3.Transform(inputForwardd, psiMatrix);
                 Vector3 newSpot = sphere.Position + (inputaRotatedVector * 3);
-                float angle = 1.5707964f - (float)Math.Atan2(newSpot.Z - sphere.Position.Z, newSpot.X - sphere.Position.X);
+                float angle = MathHelper.PiOver2 - (float)Math.Atan2(newSpot.Z - sphere.Position.Z, newSpot.X - sphere.Position.X);
                 sphere.RotationY = angle;
                 sphere.RotationY += MathHelper.Pi;
                 float myMag = (float)InputManager.Xbox360GamePads[(int)GameData.controllingPlayer].LeftStick.Magnitude;
@@ -1000,7 +1000,7 @@ namespace Screens
             {
                 float rollAngle = 0f;
 
-                rollAngle = -1.5707964f + (float)InputManager.Xbox360GamePads[(int)GameData.controllingPlayer].RightStick.Angle;
+                rollAngle = -MathHelper.PiOver2 + (float)InputManager.Xbox360GamePads[(int)GameData.controllingPlayer].RightStick.Angle;
                 if (moveCam && !resetZoom)
                 {
                     Matrix psiMatrix = Matrix.CreateRotationY(rollAngle);
@@ -1010,7 +1010,7 @@ namespace Screens
                     inputForwardd.Normalize();
                     Vector3 inputaRotatedVector = Vector3.Transform(inputForwardd, psiMatrix);
                     Vector3 newSpot = sphere.Position + (inputaRotatedVector * 3);
-                    float angle = 1.5707964f - (float)Math.Atan2(newSpot.Z - sphere.Position.Z, newSpot.X - sphere.Position.X);
+                    float angle = MathHelper.PiOver2 - (float)Math.Atan2(newSpot.Z - sphere.Position.Z, newSpot.X - sphere.Position.X);
                     sphere.RotationY = angle;
                     sphere.RotationY += MathHelper.Pi;
                 }
