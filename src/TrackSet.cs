@@ -101,8 +101,7 @@ namespace LORDELIO
             Start = new List<int>();
             for (int i = 0; i < copyFrom.Start.Count; i++)
             {
-                int temp = copyFrom.Start[i];
-                Start.Add(temp);
+                Start.Add(copyFrom.Start[i]);
             }
         }
 

@@ -925,8 +925,7 @@ namespace Screens
                 float rollAngle = 0f;
                 rollAngle = -MathHelper.PiOver2 + (float)InputManager.Xbox360GamePads[(int)GameData.controllingPlayer].LeftStick.Angle;
                 Matrix psiMatrix = Matrix.CreateRotationY(rollAngle);
-                Matrix temp = SpriteManager.Camera.RotationMatrix;
-                Vector3 inputForwardd = temp.Forward;
+                Vector3 inputForwardd = SpriteManager.Camera.RotationMatrix.Forward;
                 inputForwardd.Y = 0;
                 inputForwardd.Normalize();
                 Vector3 inputaRotatedVector = Vector3.Transform(inputForwardd, psiMatrix);
@@ -1004,8 +1003,7 @@ namespace Screens
                 if (moveCam && !resetZoom)
                 {
                     Matrix psiMatrix = Matrix.CreateRotationY(rollAngle);
-                    Matrix temp = SpriteManager.Camera.RotationMatrix;
-                    Vector3 inputForwardd = temp.Forward;
+                    Vector3 inputForwardd = SpriteManager.Camera.RotationMatrix.Forward;
                     inputForwardd.Y = 0;
                     inputForwardd.Normalize();
                     Vector3 inputaRotatedVector = Vector3.Transform(inputForwardd, psiMatrix);
