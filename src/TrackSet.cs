@@ -101,8 +101,7 @@ namespace LORDELIO
             Start = new List<int>();
             for (int i = 0; i < copyFrom.Start.Count; i++)
             {
-                int temp = copyFrom.Start[i];
-                Start.Add(temp);
+                Start.Add(copyFrom.Start[i]);
             }
         }
 
@@ -152,7 +151,7 @@ namespace LORDELIO
                 Vector3.Distance(v2,v3) +
                 Vector3.Distance(v3, v4);                
 
-            float iterVal = totalLength / (float)radius + 1;
+            float iterVal = totalLength / radius + 1;
 
             for (int i = 0; i < iterVal; i++)
             {
