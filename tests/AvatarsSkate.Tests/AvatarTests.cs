@@ -10,7 +10,7 @@ using Xunit;
 
 namespace AvatarsSkate.Tests
 {
-    // The avatar (issue 6): MyAvatar's jobs on the avatars that Practice loads on the setup screen.
+    // The avatar: MyAvatar's jobs on the avatars that Practice loads on the setup screen.
     [Collection("Game")]
     public class AvatarTests
     {

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace AvatarsSkate.Tests
 {
-    // Issue 13, the network lobby: each test starts the lobby server stand-in on a free port and points the game's
+    // The network lobby: each test starts the lobby server stand-in on a free port and points the game's
     // setting at it; the room's other side is played here over HTTP with the game's own records.
     [Collection("Game")]
     public class LobbyTests : IDisposable

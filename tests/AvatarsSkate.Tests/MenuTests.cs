@@ -12,7 +12,7 @@ using Xunit;
 
 namespace AvatarsSkate.Tests
 {
-    // Issue 5 (main menu, credits, dialog) and issue 4's menu jobs, in trial unless a test unlocks the game itself.
+    // The main menu, its settings, how-to-play, credits and dialogs, in trial unless a test unlocks the game itself.
     [Collection("Game")]
     public class MenuTests
     {

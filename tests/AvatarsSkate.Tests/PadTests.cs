@@ -10,7 +10,7 @@ using Xunit;
 
 namespace AvatarsSkate.Tests
 {
-    // Local multiplayer (issue 12): pad Two joins Practice on the setup screen and races with its own HUD and stick.
+    // Local multiplayer: pad Two joins Practice on the setup screen and races with its own HUD and stick.
     [Collection("Game")]
     public class PadTests
     {
