@@ -23,7 +23,7 @@ namespace AvatarWrapper
 		public static readonly float MIN_MAXSPEED = 4.0f, MIN_TURNING = 3.0f, MIN_ACCELERATE = 0.7f, MIN_ENDURANCE = 1.5f, MIN_JUMP = 0.8f, MIN_SPRINT = 1.5f, MIN_THROW = 3.0f, 
 			MAX_MAXSPEED = 8.5f, MAX_TURNING = 7.5f, MAX_ACCELERATE = 1.6f, MAX_ENDURANCE = 2.7f, MAX_JUMP = 1.4f, MAX_SPRINT = 2.7f, MAX_THROW = 9.0f;
 
-        private static MultiCustomAnimation mcaTest = null, mcaTest2 = null;
+        private static MultiCustomAnimation throwAnimation = null, mcaTest2 = null;
 
 		//Avatar Properties
 		private int owner = -1;
@@ -662,8 +662,8 @@ namespace AvatarWrapper
 			{
 				if (!launchingSecondary)
 				{
-					mcaTest = GameData.Player[p].avatar.MultiAnimationExists(MyAnimations.strThrow);
-					if (mcaTest == null)
+					throwAnimation = GameData.Player[p].avatar.MultiAnimationExists(MyAnimations.strThrow);
+					if (throwAnimation == null)
 					{
 						StartThrow(p);
 					}
@@ -771,7 +771,7 @@ namespace AvatarWrapper
 
         private void AutoAimAndThrow(int p)
         {
-			if(mcaTest.CurrentPercentage() < 0.6)
+			if(throwAnimation.CurrentPercentage() < 0.6)
             {
 				int rs = 0; //50 = right, 0 = none, -50 = left
 				
@@ -779,7 +779,7 @@ namespace AvatarWrapper
 				{
 					if (InputManager.Xbox360GamePads[(int)GameData.Player[p].pIndex].ButtonReleased(Xbox360GamePad.Button.RightTrigger))
 					{
-						mcaTest.speedFactor = 2;
+						throwAnimation.speedFactor = 2;
 						AimingBar.SetCurrentRelativeY();
 						AimingBar.SetVisible(false, p);
 					}
@@ -795,9 +795,9 @@ namespace AvatarWrapper
 				}
 				else
 				{
-					if (AimingBar.Visible && mcaTest.CurrentPercentage() > 0.3f)
+					if (AimingBar.Visible && throwAnimation.CurrentPercentage() > 0.3f)
 					{
-						mcaTest.speedFactor = 2;
+						throwAnimation.speedFactor = 2;
 						AimingBar.SetCurrentRelativeY();
 						AimingBar.SetVisible(false, p);
 					}
@@ -897,7 +897,7 @@ namespace AvatarWrapper
 					primary.ScaleYVelocity = Throw / (MAX_THROW * 2);
 					aim.Visible = false;
 					AimingBar.SetVisible(false, p);
-					mcaTest.speedFactor = 0.33;
+					throwAnimation.speedFactor = 0.33;
 					throwingPrimary = false;
 					if (GameData.SoundVolume > 0)
 						GameData.Player[p].avatar.MySounds.Play(PlayerSounds.Throw);
@@ -926,11 +926,11 @@ namespace AvatarWrapper
 
         private void ControlledAimAndThrow(int p)
         {
-			if (mcaTest.CurrentPercentage() < 0.6)
+			if (throwAnimation.CurrentPercentage() < 0.6)
 			{
 				if (InputManager.Xbox360GamePads[(int)GameData.Player[p].pIndex].ButtonPushed(Xbox360GamePad.Button.RightTrigger))
 				{
-					mcaTest.speedFactor = 2;
+					throwAnimation.speedFactor = 2;
 				}
 
 				if (InputManager.Xbox360GamePads[(int)GameData.Player[p].pIndex].RightStick.Magnitude > 0)
@@ -977,7 +977,7 @@ namespace AvatarWrapper
 					GameData.Player[p].avatar.primary.Velocity.Y = 4.1f;
 					GameData.Player[p].avatar.primary.Acceleration.Y = -9.8f;
 					GameData.Player[p].avatar.aim.Visible = false;
-					mcaTest.speedFactor = 0.33;
+					throwAnimation.speedFactor = 0.33;
 				}
 			}
         }
@@ -1086,14 +1086,14 @@ namespace AvatarWrapper
 
 			if (!GameData.Player[p].avatar.finished && !throwingPrimary)
 			{
-				mcaTest = GameData.Player[p].avatar.MultiAnimationExists(MyAnimations.strThrow);
-				if (mcaTest == null)
+				throwAnimation = GameData.Player[p].avatar.MultiAnimationExists(MyAnimations.strThrow);
+				if (throwAnimation == null)
 				{
 					StartSecondaryFire(p);
 				}
 				else //If primary is not being used, enter secondtary charge/aim mode
 				{
-					if (launchingSecondary && mcaTest.CurrentPercentage() <= 0.7f && secondary.Velocity.Length() == 0)
+					if (launchingSecondary && throwAnimation.CurrentPercentage() <= 0.7f && secondary.Velocity.Length() == 0)
 					{
 						LaunchSecondary(p);
 					}
@@ -1146,7 +1146,7 @@ namespace AvatarWrapper
 
 		private void LaunchSecondary(int p)
 		{
-			if (mcaTest.CurrentPercentage() >= 0.6)
+			if (throwAnimation.CurrentPercentage() >= 0.6)
 			{
 				if (secondary.Velocity.Length() == 0)
 				{
